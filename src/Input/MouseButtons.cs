@@ -1,0 +1,12 @@
+namespace Blocks.Input
+{
+	/// <summary>
+	/// Mouse button identifiers used by the input layer.
+	/// </summary>
+	public enum MouseButtons
+	{
+		LEFT,
+		MIDDLE,
+		RIGHT
+	}
+}

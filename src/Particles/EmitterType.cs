@@ -1,0 +1,12 @@
+namespace Blocks.Particles
+{
+	/// <summary>
+	/// Shape of the region from which an emitter spawns particles.
+	/// </summary>
+	public enum EmitterType
+	{
+		POINT,
+		BOX,
+		PATH
+	}
+}
