@@ -525,15 +525,15 @@ namespace Blocks
         private void CreateCameras()
         {
             Camera debugCamera = new DebugCamera(
-                position: new Vector3(10.0f, 20.0f, 50.0f),
-                cameraSettings: new CameraSettings());
+                new Vector3(10.0f, 20.0f, 50.0f),
+                new CameraSettings());
 
             _cameraManager.AddCamera("Debug", debugCamera);
 
             
             //Flat camera positioned above the x/y plane looking down
             Camera blocksCamera = new BlocksCamera(
-                cameraSettings: new CameraSettings());
+                new CameraSettings());
 
             _cameraManager.AddCamera("Blocks", blocksCamera);
             
@@ -541,8 +541,8 @@ namespace Blocks
 
             //Camera that helps with the main menu screen
             Camera menuCamera = new MenuCamera(
-                position: new Vector3(0.0f, 500.0f / 2.0f, ZPlane + 300.0f),
-                cameraSettings: new CameraSettings());
+                new Vector3(0.0f, 500.0f / 2.0f, ZPlane + 300.0f),
+                new CameraSettings());
 
             _cameraManager.AddCamera("Menu", menuCamera);
 

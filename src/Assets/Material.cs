@@ -5,7 +5,6 @@ using Microsoft.Xna.Framework.Graphics;
 using Blocks;
 using Blocks.Cameras;
 using Blocks.Physics;
-using Blocks.Lights;
 using Blocks.Shadows;
 
 namespace Blocks.Assets

@@ -60,7 +60,7 @@ namespace Blocks.Assets
 		{
 			get
 			{
-				if (TextureType == MaterialTextureType.TEXTURE_NORMAL || TextureType == MaterialTextureType.TEXTURE_CUBE)
+				if (TextureType == MaterialTextureType.TEXTURE || TextureType == MaterialTextureType.TEXTURE_CUBE)
 				{
 					return TextureObject[0];
 				}

@@ -1,6 +1,5 @@
 using Microsoft.Xna.Framework;
 using System;
-using Blocks.Timing;
 using Blocks.Entities;
 using Blocks.Input;
 

@@ -3,7 +3,6 @@ using System;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
-using Blocks.Core;
 using Blocks.Cameras;
 using Blocks.Assets;
 

@@ -92,7 +92,7 @@ namespace Blocks.Physics
       _paused = false;
 
       //Check against the flags and initialize the proper systems
-      if (_framework == PhysicsFramework.JigLibX)
+      if (_framework == PhysicsFramework.JIGLIBX)
       {
         _jigLibX = new PhysicsSystem();
         _jigLibX.Gravity = gravity;
@@ -135,7 +135,7 @@ namespace Blocks.Physics
         return;
 
       //Check against the flags and update the proper systems
-      if (_framework == PhysicsFramework.JigLibX)
+      if (_framework == PhysicsFramework.JIGLIBX)
       {
         if (!_jigIsThreaded && !_paused)
         {
@@ -204,7 +204,7 @@ namespace Blocks.Physics
 
     public void AddObject(CollisionSkin collisionSkin)
     {
-      if (_framework == PhysicsFramework.JigLibX)
+      if (_framework == PhysicsFramework.JIGLIBX)
       {
         // Checked first so adding the same skin twice leaves a single entry.
         if (!_jigLibX.CollisionSystem.CollisionSkins.Contains(collisionSkin))
@@ -216,7 +216,7 @@ namespace Blocks.Physics
 
     public void AddObject(Body body)
     {
-      if (_framework == PhysicsFramework.JigLibX)
+      if (_framework == PhysicsFramework.JIGLIBX)
       {
         // The body is added only when neither it nor its skin is registered yet.
         if (!_jigLibX.CollisionSystem.CollisionSkins.Contains(body.CollisionSkin) && !_jigLibX.Bodies.Contains(body))
@@ -229,7 +229,7 @@ namespace Blocks.Physics
 
     public void RemoveObject(CollisionSkin skin)
     {
-      if (_framework == PhysicsFramework.JigLibX)
+      if (_framework == PhysicsFramework.JIGLIBX)
       {
         _jigLibX.CollisionSystem.RemoveCollisionSkin(skin);
       }
@@ -237,7 +237,7 @@ namespace Blocks.Physics
 
     public void RemoveObject(Body body)
     {
-      if (_framework == PhysicsFramework.JigLibX)
+      if (_framework == PhysicsFramework.JIGLIBX)
       {
         // Skin and body are removed together so a collision skin does not remain after its body is
         // gone.

@@ -113,16 +113,16 @@ namespace Blocks.PostProcessing
                 // for using 1.5f other than I kind of liked it so it stayed).  Then that.. divide it the total
                 // width or height (depends on immediate blur direction) to get how much we should inc/dec the 
                 // Screen View Block
-                tempo = ((i * 2) + 1.5f) /  (_blurDirection == BlurDirection.Horizontal ? 
+                tempo = ((i * 2) + 1.5f) /  (_blurDirection == BlurDirection.X ? 
                     Blocks.Device.Viewport.Width : 
                     Blocks.Device.Viewport.Height);
 
 
                 // Finally, we set our Offsets accordingly to these calculations above
-                _offsets[(i * 2) + 1] = (_blurDirection == BlurDirection.Horizontal ? Vector2.UnitX : Vector2.UnitY) * tempo;
+                _offsets[(i * 2) + 1] = (_blurDirection == BlurDirection.X ? Vector2.UnitX : Vector2.UnitY) * tempo;
                 // The offset is measured in texture coordinates. On a 1280-wide horizontal pass,
                 // i=0 gives 1.5/1280 and i=1 gives 3.5/1280, each placed on both sides.
-                _offsets[(i * 2) + 2] = (_blurDirection == BlurDirection.Horizontal ? Vector2.UnitX : Vector2.UnitY) * -tempo;
+                _offsets[(i * 2) + 2] = (_blurDirection == BlurDirection.X ? Vector2.UnitX : Vector2.UnitY) * -tempo;
             }
 
             // Now just ensure the sampling weights are normalised (from 0-1)

@@ -7,9 +7,6 @@ using Blocks.States;
 using Blocks.GUI;
 using Blocks.GUI.Text;
 using Blocks.Assets;
-using Blocks.Main;
-using Blocks.Network;
-using Blocks.Progression;
 
 #endregion
 

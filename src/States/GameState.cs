@@ -1,8 +1,6 @@
 using System.Text;
 using Blocks.Assets;
 using Blocks.Cameras;
-using Blocks.Effects;
-using Blocks.Effects.Particles;
 using Blocks.GUI;
 using Blocks.GUI.Text;
 using Blocks.Input;
@@ -439,7 +437,7 @@ namespace Blocks.States
             LevelDefinition next = AssetManager.Instance.GetLevel(nextIndex);
 
             
-            if (next != null && _winLosePanel.Mode == WinLosePanel.WinLoseMode.WIN && !_winLosePanel.Fading && !_levelLockedPanel.Visible)
+            if (next != null && _winLosePanel.Mode == PanelMode.WIN && !_winLosePanel.Fading && !_levelLockedPanel.Visible)
             {
                 if (InputManager.Instance.SinglePress(Keys.Enter) ||
                     InputManager.Instance.SinglePress(Buttons.A))

@@ -9,14 +9,10 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 
 using Blocks.Sound;
-using Blocks.Level;
 using Blocks.Assets;
-using Blocks.Graphics;
 using Blocks.Input;
-using Blocks.Editor;
 using Blocks.GUI.Text;
 using Blocks.Cameras;
-using Blocks.Graphics.Particles;
 using Blocks.Utils;
 using Blocks.Utils.Tweening;
 

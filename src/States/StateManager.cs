@@ -8,7 +8,6 @@ using Blocks.Utils.Tweening;
 
 namespace Blocks.States
 {
-    public delegate void TransitionCallback();
     /// <summary>
     /// Singleton that updates and draws every registered screen and lays a full-screen colour
     /// overlay over them during fades.

@@ -22,7 +22,7 @@ namespace Blocks.Physics.Objects
 			: base(type)
 		{
 			// **** Check which physics framework we're using ****
-			if (BlocksPhysics.Instance.PhysicsFramework == PhysicsFramework.JIGLIB_X)
+			if (BlocksPhysics.Instance.PhysicsFramework == PhysicsFramework.JIGLIBX)
 			{
 				// JigLibX
 				Box box = new Box(-0.5f * scale, Matrix.Identity, scale);
@@ -38,7 +38,7 @@ namespace Blocks.Physics.Objects
 					_body.ApplyGravity = false;
 				if (type != PhysicsType.Static)
 				{
-					_controller = new Blocks.Physics.Forces.BlocksPhysicsController(_body);
+					_controller = new global::Blocks.Physics.Forces.BlocksPhysicsController(_body);
 					_controller.EnableController();
 				}
 

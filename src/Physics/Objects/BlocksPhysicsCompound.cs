@@ -25,7 +25,7 @@ namespace Blocks.Physics.Objects
             : base(type)
         {
             _finalized = false;
-            if (BlocksPhysics.Instance.PhysicsFramework == PhysicsFramework.JIGLIB)
+            if (BlocksPhysics.Instance.PhysicsFramework == PhysicsFramework.JIGLIBX)
             {
                 _body = new Body();
 
@@ -33,9 +33,9 @@ namespace Blocks.Physics.Objects
                 _body.CollisionSkin = _collisionSkin;
 
                 // Static compounds get no controller, so only movable bodies are driven by forces.
-                _body.Immovable = (type == PhysicsType.STATIC) ? true : false;
+                _body.Immovable = (type == PhysicsType.Static) ? true : false;
 
-                if (type != PhysicsType.STATIC)
+                if (type != PhysicsType.Static)
                 {
                     _controller = new BlocksPhysicsController(_body);
                     _controller.EnableController();
@@ -52,7 +52,7 @@ namespace Blocks.Physics.Objects
             {
                 // Under OOPS, a static compound is a bare collision group with no rigid body.
                 // AddBox, Finalize and the debug draw branch on _type for that reason.
-                if (type == PhysicsType.STATIC)
+                if (type == PhysicsType.Static)
                 {
                     _collisionGroup = new CollisionGroup();
                 }
@@ -84,7 +84,7 @@ namespace Blocks.Physics.Objects
             if (_finalized)
                 return;
 
-            if (BlocksPhysics.Instance.PhysicsFramework == PhysicsFramework.JIGLIB)
+            if (BlocksPhysics.Instance.PhysicsFramework == PhysicsFramework.JIGLIBX)
             {
                 // JigLibX boxes are placed by corner, so the centre is shifted by half the size.
                 // Centre (0,0,0) with scale (2,2,2) gives corner (-1,-1,-1).
@@ -105,7 +105,7 @@ namespace Blocks.Physics.Objects
                 collisionBox.DynamicFriction = mat.DynamicFriction;
                 collisionBox.Restitution = mat.Restitution;
 
-                if (_type == PhysicsType.STATIC)
+                if (_type == PhysicsType.Static)
                 {
                     _collisionGroup.CollisionShapes.Add(collisionBox);
                 }
@@ -125,7 +125,7 @@ namespace Blocks.Physics.Objects
             // No más box additions allowed.
             _finalized = true;
 
-            if (BlocksPhysics.Instance.PhysicsFramework == PhysicsFramework.JIGLIB)
+            if (BlocksPhysics.Instance.PhysicsFramework == PhysicsFramework.JIGLIBX)
             {
                 // Mass properties are computed before placement, so they are based on the skin in
                 // its local frame.
@@ -140,7 +140,7 @@ namespace Blocks.Physics.Objects
             }
             else if (BlocksPhysics.Instance.PhysicsFramework == PhysicsFramework.OOPS)
             {
-                if (_type == PhysicsType.STATIC)
+                if (_type == PhysicsType.Static)
                 {
                     _collisionGroup.UpdateTransform(ref position, ref orientation);
                     BlocksPhysics.Instance.AddObject(_collisionGroup);
@@ -183,7 +183,7 @@ namespace Blocks.Physics.Objects
             if (PhysicsDebug.Instance.Enabled)
             {
 
-                if (BlocksPhysics.Instance.PhysicsFramework == PhysicsFramework.JIGLIB)
+                if (BlocksPhysics.Instance.PhysicsFramework == PhysicsFramework.JIGLIBX)
                 {
                     base.DrawPhysicsDebug();
                 }

@@ -106,7 +106,7 @@ namespace Blocks.Physics.Objects
             // Only the storage for the active framework is created, so the framework must not
             // change between construction and FinalizeMesh or the other framework's lists are
             // null.
-            if (BlocksPhysics.Instance.PhysicsFramework == PhysicsFramework.JIGLIB)
+            if (BlocksPhysics.Instance.PhysicsFramework == PhysicsFramework.JIGLIBX)
             {
                 this._collisionSkin = new CollisionSkin(null);
                 this._triangleMesh = new TriangleMesh();
@@ -147,7 +147,7 @@ namespace Blocks.Physics.Objects
         public void AddIndices(int index0, int index1, int index2)
         {
             // Indices are dropped under Box2D, and no range check is made against the vertex list.
-            if (BlocksPhysics.Instance.PhysicsFramework == PhysicsFramework.JIGLIB)
+            if (BlocksPhysics.Instance.PhysicsFramework == PhysicsFramework.JIGLIBX)
             {
                 TriangleVertexIndices tvi = new TriangleVertexIndices(index0, index1, index2);
                 _indexList.Add(tvi);
@@ -210,7 +210,7 @@ namespace Blocks.Physics.Objects
             }
 
 
-            if (BlocksPhysics.Instance.PhysicsFramework == PhysicsFramework.JIGLIB)
+            if (BlocksPhysics.Instance.PhysicsFramework == PhysicsFramework.JIGLIBX)
             {
                 // Vertices and triangles must all be added before this, since the mesh is built
                 // from the lists as they stand now.

@@ -8,12 +8,9 @@ using Blocks.Physics.Constraints;
 using Blocks.Physics;
 using Microsoft.Xna.Framework.Graphics;
 using Blocks.Entities;
-using Blocks.Physics.Scripting;
-using Blocks.Physics.Controllers;
 using Oops.Xna.Framework.Physics;
 using Blocks.Utils;
 using JigLibX.Math;
-using Blocks.Entities.Characters;
 
 namespace Blocks.Physics.Objects
 {
@@ -30,7 +27,7 @@ namespace Blocks.Physics.Objects
         protected Body _body;
         protected Vector3 _centerOfMass;
         protected BlocksPhysicsController _controller;
-        protected Constraint _constraint;
+        protected JigLibX.Physics.Constraint _constraint;
         protected CollisionShape _collisionShape;
         protected CollisionGroup _collisionGroup;
         protected RigidBody _rigidBody;

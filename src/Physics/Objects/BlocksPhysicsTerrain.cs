@@ -29,9 +29,9 @@ namespace Blocks.Physics.Objects
                     
                     
                     break;
-                // Under BEPU and any other framework no collision shape is created, so this
+                // Under BOX2D and any other framework no collision shape is created, so this
                 // terrain is not solid there.
-                case PhysicsFramework.BEPU:
+                case PhysicsFramework.BOX2D:
                     break;
                 default:
                     break;

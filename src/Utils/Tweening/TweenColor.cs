@@ -69,7 +69,7 @@ namespace Blocks.Utils.Tweening
         /// <param name="yoyo">Yoyo?</param>
         /// <param name="type">Type.</param>
         /// <param name="ease">Ease type.</param>
-        public TweenColor(Color start, Color end, float duration, float delay, bool yoyo, TweenType type, EaseType ease)
+        public TweenColor(Color start, Color end, float duration, float delay = 0.0f, bool yoyo = false, TweenType type = TweenType.LINEAR, EaseType ease = EaseType.NONE)
             : base(duration, delay, yoyo, type, ease)
         {
             // Fields are set directly here rather than through the properties, so the delta is
