@@ -25,6 +25,7 @@ namespace JigLibX.Physics
         private Matrix _bodyInertia = Matrix.Identity;
         private bool _immovable, _applyGravity = true;
         private bool _immovableInConstraints;   // made immovable during this step's constraint pass
+        private bool _integrating;              // inside PhysicsSystem.Integrate: motion type changes wait
         private JVector _force, _torque;        // world space, cleared each step
 
         public CollisionSkin CollisionSkin { get; set; }
@@ -42,8 +43,6 @@ namespace JigLibX.Physics
                     _immovableInConstraints = true;
             }
         }
-
-        private bool _integrating;              // inside PhysicsSystem.Integrate: motion type changes wait
 
         public bool ApplyGravity
         {
@@ -125,11 +124,6 @@ namespace JigLibX.Physics
             JVector f = JitterConvert.ToJ(force);
             _force += f;
             _torque += JVector.Cross(JitterConvert.ToJ(pos - Position), f);
-        }
-
-        public void AddWorldTorque(Vector3 torque)
-        {
-            _torque += JitterConvert.ToJ(torque);
         }
 
         public void AddBodyForce(Vector3 force)

@@ -1,9 +1,6 @@
 // Stand-in for JigLibX.Physics.PhysicsSystem: a Jitter2 World stepped by Integrate, with JigLibX's controllers, constraints and skin callbacks.
 using System.Collections.Generic;
 using Jitter2;
-using Jitter2.Collision;
-using Jitter2.Collision.Shapes;
-using Jitter2.LinearMath;
 using JigLibX.Collision;
 using JigLibX.Utils;
 using Microsoft.Xna.Framework;
@@ -87,7 +84,7 @@ namespace JigLibX.Physics
             _bodies.Remove(body);
         }
 
-        public void AddController(Controller controller)
+        internal void AddController(Controller controller)
         {
             if (!_controllers.Contains(controller))
                 _controllers.Add(controller);
@@ -95,7 +92,7 @@ namespace JigLibX.Physics
 
         public bool RemoveController(Controller controller) { return _controllers.Remove(controller); }
 
-        public void AddConstraint(Constraint constraint)
+        internal void AddConstraint(Constraint constraint)
         {
             if (!_constraints.Contains(constraint))
                 _constraints.Add(constraint);
