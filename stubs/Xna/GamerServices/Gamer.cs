@@ -70,7 +70,8 @@ namespace Microsoft.Xna.Framework.GamerServices
 
     public class GamerPrivileges
     {
-        public bool AllowPurchaseContent => true;
+        /// <summary>True for the local profile; a test may set it false (a profile that may not buy).</summary>
+        public bool AllowPurchaseContent { get; set; } = true;
     }
 
     /// <summary>The Live services host: nothing to run here.</summary>
