@@ -36,6 +36,12 @@ namespace Blocks.Tests
             return StateManager.Instance.GetState(name);
         }
 
+        /// <summary>No screen fade is running.</summary>
+        public static bool Settled
+        {
+            get { return !StateManager.Instance.FadingIn && !StateManager.Instance.FadingOut; }
+        }
+
         /// <summary>Runs frames until the condition holds; false if it never does.</summary>
         public bool Until(Func<bool> condition, int maxFrames = 3000)
         {
@@ -69,7 +75,7 @@ namespace Blocks.Tests
             Input("A");
             Assert.True(Until(() => State("Splash").Active));
             Input("A");
-            Assert.True(Until(() => State("Menu").Active && !StateManager.Instance.FadingIn && !StateManager.Instance.FadingOut));
+            Assert.True(Until(() => State("Menu").Active && Settled));
             Frames(2);
             return this;
         }

@@ -16,7 +16,7 @@ namespace Blocks.Tests
     /// <summary>Steps of a player's way through level select and the levels, shared by the level tests.</summary>
     static class LevelPlay
     {
-        public static bool Settled => !StateManager.Instance.FadingIn && !StateManager.Instance.FadingOut;
+        public static bool Settled => GameDriver.Settled;
         public static bool Active(string state) => GameDriver.State(state).Active;
         public static bool Drawn(string item) => Screen.Drawn.Contains(item);
 

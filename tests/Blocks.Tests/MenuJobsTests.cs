@@ -18,7 +18,7 @@ namespace Blocks.Tests
     {
         static bool MenuReady()
         {
-            return GameDriver.State("Menu").Active && !StateManager.Instance.FadingIn && !StateManager.Instance.FadingOut;
+            return GameDriver.State("Menu").Active && GameDriver.Settled;
         }
 
         static void WriteSave(GameDriver driver, string file, byte[] bytes)
