@@ -203,7 +203,7 @@ namespace Blocks.Tests
                 // Level select: the sign-out fades back to the menu.
                 driver.Input("A", "A");
                 Assert.True(driver.Until(() => GameDriver.State("LevelSelect").Active, 300));
-                SignedInGamer.SignOutForTest();
+                driver.Input("SignOut");
                 Assert.Null(Blocks.StorageDevice);
                 Assert.True(driver.Until(MenuReady, 300));
                 Assert.False(GameDriver.State("LevelSelect").Visible);
@@ -211,7 +211,7 @@ namespace Blocks.Tests
                 // Options: closed at once.
                 driver.Input("DPadDown", "A", "A");
                 Assert.True(GameDriver.State("Option").Active);
-                SignedInGamer.SignOutForTest();
+                driver.Input("SignOut");
                 Assert.Null(Blocks.StorageDevice);
                 Assert.False(GameDriver.State("Option").Visible);
                 Assert.True(GameDriver.State("Menu").Active);
@@ -223,7 +223,7 @@ namespace Blocks.Tests
                 // Clear data: removing the device warns and closes the screen.
                 driver.Input("DPadDown", "DPadDown", "A", "A");
                 Assert.True(GameDriver.State("ClearData").Active);
-                StorageDevice.RemoveForTest();
+                driver.Input("RemoveStorage");
                 Assert.Contains("The storage device has been removed", Guide.PaneText);
                 Assert.Null(Blocks.StorageDevice);
                 Assert.False(GameDriver.State("ClearData").Visible);

@@ -30,8 +30,8 @@ namespace Microsoft.Xna.Framework.GamerServices
             return gamer;
         }
 
-        /// <summary>Test hook: signs the gamer on controller 1 out and raises SignedOut, as the Xbox does.</summary>
-        public static void SignOutForTest()
+        /// <summary>The console line SignOut: signs the gamer on controller 1 out and raises SignedOut, as the Xbox does.</summary>
+        internal static void SignOut()
         {
             foreach (var g in SignedInGamers)
                 if (g.PlayerIndex == PlayerIndex.One)

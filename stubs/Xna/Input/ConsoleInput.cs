@@ -4,6 +4,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Threading;
 using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Storage;
 
 namespace Microsoft.Xna.Framework.Input
 {
@@ -11,12 +12,18 @@ namespace Microsoft.Xna.Framework.Input
     /// Reads input lines ("A", "Left 90", "LeftShift RightShift Enter", "30") and turns them into the
     /// controller 1 and keyboard state of each frame. A name is a Buttons value if there is one, else a
     /// Keys value; the names are held for the count (default 1) and then released for one frame.
+    /// Two more names stand in for the Guide and the memory unit: SignOut and RemoveStorage.
     /// </summary>
     public static class ConsoleInput
     {
         static readonly ConcurrentQueue<string> _lines = new ConcurrentQueue<string>();
         static readonly Dictionary<string, Buttons> _buttonNames = Names<Buttons>();
         static readonly Dictionary<string, Keys> _keyNames = Names<Keys>();
+        static readonly Dictionary<string, Action> _systemNames = new Dictionary<string, Action>(StringComparer.OrdinalIgnoreCase)
+        {
+            { "SignOut", SignedInGamer.SignOut },
+            { "RemoveStorage", StorageDevice.Remove },
+        };
         static Thread _reader;
         static Buttons _buttons, _paneEdge;
         static HashSet<Keys> _keys = new HashSet<Keys>();
@@ -93,16 +100,19 @@ namespace Microsoft.Xna.Framework.Input
             }
             Buttons b = 0;
             var k = new HashSet<Keys>();
+            var system = new List<Action>();
             for (int i = 0; i < count; i++)
             {
                 if (_buttonNames.TryGetValue(parts[i], out var bv)) b |= bv;
                 else if (_keyNames.TryGetValue(parts[i], out var kv)) k.Add(kv);
+                else if (_systemNames.TryGetValue(parts[i], out var action)) system.Add(action);
                 else
                 {
                     Console.Error.WriteLine("input: unknown name '" + parts[i] + "', line skipped: " + line);
                     return false;
                 }
             }
+            foreach (var action in system) action();
             _buttons = b;
             _keys = k;
             _holdLeft = Math.Max(n, 1) - 1;

@@ -26,9 +26,9 @@ namespace Microsoft.Xna.Framework.Storage
             return new StorageContainer(dir + Path.DirectorySeparatorChar);
         }
 
-        /// <summary>Test hook: the device is removed (IsConnected false) and DeviceChanged is raised; a later
+        /// <summary>The console line RemoveStorage: the device is removed (IsConnected false) and DeviceChanged is raised; a later
         /// selector gives a fresh device on the same save root, as if it were put back.</summary>
-        public static void RemoveForTest()
+        internal static void Remove()
         {
             Current.IsConnected = false;
             Current = new StorageDevice();
