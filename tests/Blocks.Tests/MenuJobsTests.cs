@@ -7,7 +7,6 @@ using Blocks.Utils;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Storage;
 using Xunit;
 
 namespace Blocks.Tests
