@@ -147,9 +147,8 @@ namespace Blocks.Assets
             _loadPercent = 0.0f;
             _levelManifestLoaded = false;
             _levelLoadedCount = 0;
-            // A one-element array holding null, so an empty manifest path still gives a length the
-            // level loop can check. Load will then read element 0 as null and call Length on it.
-            _levelFilePaths = new string[1]; // Just so we don't try to load null, dummy array
+            // An empty array, so with no manifest the level loop has nothing to load.
+            _levelFilePaths = new string[0]; // Just so we don't try to load null, dummy array
             _assetLoadedCount = 0;
             _levelManifestPath = "";
 
@@ -996,13 +995,12 @@ namespace Blocks.Assets
                 widths = 4096 / textures[0].Width;
                 numTextures = 2;
             }
-            // Use three dimensionally padded atlas last
-            else // 2 cubed textures size limit
+            // Use three or more rows last
+            else
             {
-                // At most three rows are built. Textures past numTextures * widths get no slot and
-                // are left out of the atlas.
+                // As many rows as the textures need, so every texture gets a slot.
                 widths = 4096 / textures[0].Width;
-                numTextures = 3;
+                numTextures = (textures.Length + widths - 1) / widths;
             }
 
             // Calculate max width and height from atlas

@@ -56,10 +56,13 @@ namespace Blocks.Entities
             _tangentFrames = tangentFrames;
             _shadowCastMaterial = shadowMaterial;
 
-            // Both declarations are static but rebuilt by every Batch constructor, so the last
-            // batch created owns the shared instances.
-            _vertexDeclaration = new VertexDeclaration(Blocks.Device, VertexNormalMapBatch.VertexElements);
-            _vertexBasicDeclaration = new VertexDeclaration(Blocks.Device, VertexBasicBatch.VertexElements);
+            // Both declarations are static and shared by every batch, so only the first Batch
+            // constructor builds them.
+            if (_vertexDeclaration == null)
+            {
+                _vertexDeclaration = new VertexDeclaration(Blocks.Device, VertexNormalMapBatch.VertexElements);
+                _vertexBasicDeclaration = new VertexDeclaration(Blocks.Device, VertexBasicBatch.VertexElements);
+            }
         }
 
         public Batch(Material material, Material shadowMaterial)
@@ -69,10 +72,13 @@ namespace Blocks.Entities
 
         public void Dispose()
         {
-            _vb.Dispose();
+            // A batch that was never finalized has no buffers.
+            if (_vb != null)
+                _vb.Dispose();
             _vb = null;
 
-            _ib.Dispose();
+            if (_ib != null)
+                _ib.Dispose();
             _ib = null;
 
             _matrices = null;
@@ -318,8 +324,9 @@ namespace Blocks.Entities
                     }
 
                     //Create our temporary index array
-                    short[] indexArray = new short[meshPart.PrimitiveCount * 3];
-                    mesh.IndexBuffer.GetData(meshPart.StartIndex, indexArray, 0, meshPart.PrimitiveCount * 3);
+                    ushort[] indexArray = new ushort[meshPart.PrimitiveCount * 3];
+                    // StartIndex counts 16-bit indices, so it is doubled to get a byte offset.
+                    mesh.IndexBuffer.GetData(meshPart.StartIndex * 2, indexArray, 0, meshPart.PrimitiveCount * 3);
 
                     //Push it into our index build list
                     for (int i = 0; i < indexArray.Length; i++)

@@ -35,10 +35,8 @@ namespace Blocks.Entities
         public override Vector3 Position
         {
             get { return _drawablePosition;  }
-            // Setting the position moves the physics body and keeps _orientation. SetTransform
-            // here does not update _orientation, which remains at the value set when the entity
-            // was built.
-            set { SetTransform(value, _orientation); }
+            // Setting the position moves the physics body and keeps its current orientation.
+            set { SetTransform(value, _physicsObj.Orientation); }
         }
 
         public override Matrix Orientation

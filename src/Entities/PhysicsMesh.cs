@@ -57,6 +57,8 @@ namespace Blocks.Entities
 			_vb = null;
 			_ib.Dispose();
 			_ib = null;
+			_vd.Dispose();
+			_vd = null;
 		}
 
 		public override void Draw() { Draw(null, false); }
@@ -163,9 +165,9 @@ namespace Blocks.Entities
 							m_pVertices[i].TextureCoordinate += uvOffset;
 							
 							Vector3.Transform(ref m_pVertices[i].Position, ref worldMatrix, out m_pVertices[i].Position);
-							Vector3.Transform(ref m_pVertices[i].Normal, ref rotationMatrix, out m_pVertices[i].Normal);
-							Vector3.Transform(ref m_pVertices[i].Tangent, ref rotationMatrix, out m_pVertices[i].Tangent);
-							Vector3.Transform(ref m_pVertices[i].Binormal, ref rotationMatrix, out m_pVertices[i].Binormal);
+							Vector3.TransformNormal(ref m_pVertices[i].Normal, ref rotationMatrix, out m_pVertices[i].Normal);
+							Vector3.TransformNormal(ref m_pVertices[i].Tangent, ref rotationMatrix, out m_pVertices[i].Tangent);
+							Vector3.TransformNormal(ref m_pVertices[i].Binormal, ref rotationMatrix, out m_pVertices[i].Binormal);
 
 							_vertexTangentFrameBuildList.Add(m_pVertices[i]);
 							(_physicsObj as BlocksPhysicsMesh).AddVertex(m_pVertices[i].Position);
@@ -191,9 +193,9 @@ namespace Blocks.Entities
 						throw new Exception("PhysicsMesh.AddModel(): Can't handle 32-bit indices");
 					}
 
-					short[] pIndices = new short[meshPart.PrimitiveCount * 3];
+					ushort[] pIndices = new ushort[meshPart.PrimitiveCount * 3];
 					// StartIndex counts 16-bit indices, so it is doubled to get a byte offset.
-					mesh.IndexBuffer.GetData<short>(meshPart.StartIndex * 2, pIndices, 0, meshPart.PrimitiveCount * 3);
+					mesh.IndexBuffer.GetData<ushort>(meshPart.StartIndex * 2, pIndices, 0, meshPart.PrimitiveCount * 3);
 
 					for (int i = 0; i < meshPart.PrimitiveCount; i++)
 					{

@@ -56,7 +56,7 @@ namespace Blocks.Entities
                     }
 
                     //Get indexes of terrain
-                    short[] meshIndices = new short[terrainModel.Meshes[0].MeshParts[0].PrimitiveCount * 3];
+                    ushort[] meshIndices = new ushort[terrainModel.Meshes[0].MeshParts[0].PrimitiveCount * 3];
                     // Indices are read as 16-bit values, so the index buffer must be 16-bit and
                     // the mesh can have at most 65,535 vertices.
                     terrainModel.Meshes[0].IndexBuffer.GetData(meshIndices);

@@ -451,6 +451,9 @@ namespace Blocks.Particles
         {
             _recycle = true;
             _on = true;
+            // The previous position is only saved while on, so it is brought up to date here
+            // for the first frame's particles.
+            _previousPosition = _currentPosition;
         }
 
         /// <summary>

@@ -167,7 +167,8 @@ namespace Blocks.Physics
         return;
 
       //Check against the flags and update the proper systems
-      if (_framework == PhysicsFramework.OOPS)
+      // Paused frames begin no step in Update, so there is none to end.
+      if (_framework == PhysicsFramework.OOPS && !_paused)
       {
         _oops.EndUpdate();
       }

@@ -6,6 +6,7 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Media;
+using Blocks.Assets;
 
 namespace Blocks.PostProcessing
 {
@@ -42,9 +43,10 @@ namespace Blocks.PostProcessing
             set
             {
                 _blurAmount = value;
-                // This pushes the arrays again but does not recompute them, so a new amount shows
-                // up only after the next Initialize.
-                SetEffectParams();
+                // The weights follow the amount, so an initialized pass is set up again from its
+                // effect asset, which works them out and pushes them.
+                if (_effect != null)
+                    Initialize(AssetManager.Instance.GetEffect(_effectName));
             }
         }
  
@@ -87,9 +89,9 @@ namespace Blocks.PostProcessing
 
 
             float blurInc, tempo;
-            // Integer division drops the last slot of an even count, so with an even count the
-            // final weight and offset stay zero and the taps are lopsided.
-            for (int i = 0; i < _blurSampleCount / 2; i++ )
+            // Each pair fills two slots after the centre, so with an even count the final weight
+            // and offset stay zero and the taps are lopsided.
+            for (int i = 0; i < (_blurSampleCount - 1) / 2; i++ )
             {
                 // Calculated on an incrementating integer value (+1 each time)
 

@@ -63,7 +63,8 @@ namespace Blocks.PostProcessing
 
         /// <summary>
         /// A null effect leaves the pass inert, and Draw skips it. The effect is cloned so per-pass
-        /// parameters are not shared. A previous clone is released on reinitialisation.
+        /// parameters are not shared. A previous clone and render target are released on
+        /// reinitialisation.
         /// </summary>
         public virtual void Initialize(Effect effect)
         {
@@ -75,7 +76,8 @@ namespace Blocks.PostProcessing
 
             _effect = effect.Clone(Blocks.Device);
 
-            
+            if (_rt != null)
+                _rt.Dispose();
             _rt = new RenderTarget2D(Blocks.Device, (int)(Blocks.ScreenRectangle.Width * _renderTargetScale), (int)(Blocks.ScreenRectangle.Height * _renderTargetScale), 1, SurfaceFormat.Color, RenderTargetUsage.DiscardContents);
             _renderTargetRect = new Rectangle(0, 0, _rt.Width, _rt.Height);
         }

@@ -98,8 +98,8 @@ namespace Blocks.PostProcessing
         private void ApplyPostProcessing()
         {
             _mostRecentPP = null;
-            // Effects render without depth, so the device depth buffer is detached for each pass
-            // and restored afterwards.
+            // Effects render without depth, so the device depth buffer and depth tests are
+            // detached for each pass and restored afterwards.
             DepthStencilBuffer depthBuffer = null;
             
             foreach (PostProcess pp in _ppList)
@@ -143,6 +143,8 @@ namespace Blocks.PostProcessing
                     // requires before a render target's texture can be read.
                     Blocks.Device.SetRenderTarget(0, (RenderTarget2D)null);
                     Blocks.Device.DepthStencilBuffer = depthBuffer;
+                    Blocks.Device.RenderState.DepthBufferEnable = true;
+                    Blocks.Device.RenderState.DepthBufferWriteEnable = true;
 
                     _mostRecentPP = pp;
                 }

@@ -96,6 +96,17 @@ namespace Blocks.Tests
         }
 
         [Fact]
+        public void SettingThePositionKeepsTheBodysRotation()
+        {
+            PhysicsBox crate = Crate(new Vector3(0, 20, 0), PhysicsType.Static);
+            Matrix turned = Matrix.CreateRotationZ(0.5f);
+            crate.SetTransform(new Vector3(0, 20, 0), turned);
+            crate.Position = new Vector3(10, 20, 0);
+            Assert.Equal(10f, At(crate).X, 3);
+            Assert.Equal(turned.Up.X, crate.Orientation.Up.X, 3);
+        }
+
+        [Fact]
         public void CollisionCallbackReportsOwnerAndCollidee()
         {
             BlocksPhysicsMesh floor = Floor();
