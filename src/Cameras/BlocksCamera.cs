@@ -128,8 +128,9 @@ namespace Blocks.Cameras
                 return;
             }
 
-		    // Maps shake 1.5..2 to rumble 0..1; for example strength 1.75 gives 0.5.
-		    float rumbleIntense = (_shakeStrength - 1.5f) / 0.5f;
+		    // Maps shake 1.5..2 to rumble 0..1; for example strength 1.75 gives 0.5, and below
+		    // 1.5 it is 0.
+		    float rumbleIntense = Math.Max(0f, (_shakeStrength - 1.5f) / 0.5f);
 		    InputManager.Instance.RumbleHighFreq(rumbleIntense);
         }
 

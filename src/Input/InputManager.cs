@@ -94,7 +94,7 @@ namespace Blocks.Input
         /// <summary>
         /// Is a Gamepad Connected
         /// </summary>
-        public bool IsConnected{get{return GamePad.GetState((PlayerIndex)_gpCurrentIndex).IsConnected;}}
+        public bool IsConnected{get{return _gpCurrentIndex >= 0 && GamePad.GetState((PlayerIndex)_gpCurrentIndex).IsConnected;}}
   
         /// <summary>
         /// The Current Low Frequency Rumble

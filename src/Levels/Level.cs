@@ -470,6 +470,7 @@ namespace Blocks.Levels
             _entityManager.RemoveEntity(_lanternFill);
             _entityManager.RemoveEntity(_lanternFlare);
             _entityManager.RemoveEntity(_lanternBatch);
+            _lanternBatch.Dispose();
             _lanternBatch = null;
 
             _winBox = new BoundingBox();

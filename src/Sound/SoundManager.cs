@@ -84,7 +84,7 @@ namespace Blocks.Sound
                 _musicState = MusicState.PLAYING;
             }
 
-            // Volume is only rewritten when it differs from the setting, so an unchanged setting
+            // Volume is only rewritten when it differs from its target, so an unchanged setting
             // costs no MediaPlayer call while playing.
             switch (_musicState)
             {
@@ -99,7 +99,7 @@ namespace Blocks.Sound
 
                 case MusicState.FADING_IN:
                     {
-                        if (MediaPlayer.Volume != Blocks.MusicVolume) {
+                        if (MediaPlayer.Volume != _fadeInTween.Value * Blocks.MusicVolume) {
                             // The tween value in [0,1] scales the user setting, e.g. halfway
                             // through a fade-in at setting 0.8 the volume is 0.5 * 0.8 = 0.4.
                             MediaPlayer.Volume = _fadeInTween.Value * Blocks.MusicVolume;
@@ -109,7 +109,7 @@ namespace Blocks.Sound
 
                 case MusicState.FADING_OUT:
                     {
-                        if (MediaPlayer.Volume != Blocks.MusicVolume)
+                        if (MediaPlayer.Volume != _fadeOutTween.Value * Blocks.MusicVolume)
                         {
                             MediaPlayer.Volume = _fadeOutTween.Value * Blocks.MusicVolume;
                         }
@@ -230,9 +230,9 @@ namespace Blocks.Sound
         }
         public void StopThruster()
         {
-            // With sound volume at zero the loop is not stopped, so a thruster already playing
-            // keeps going.
-            if (Blocks.SoundVolume != 0.0f) _sfxThruster.Stop();
+            // Stopped whatever the sound volume, so a loop started before the volume was turned
+            // off does not keep going.
+            if (_sfxThruster.State != SoundState.Stopped) _sfxThruster.Stop();
         }
         public void PlayOptionChange()
         {

@@ -221,6 +221,8 @@ namespace Blocks.States
 
                 // unlock input
                 InputManager.Instance.LockInput = false;
+
+                _fading = true;
             }
 
             if (InputManager.Instance.SinglePress(Microsoft.Xna.Framework.Input.Keys.O) || InputManager.Instance.SinglePress(Microsoft.Xna.Framework.Input.Buttons.Y))
@@ -390,6 +392,8 @@ namespace Blocks.States
 
                 // unlock input
                 InputManager.Instance.LockInput = false;
+
+                _fading = true;
             }
         }
 
@@ -418,6 +422,8 @@ namespace Blocks.States
 
             // unlock input
             InputManager.Instance.LockInput = false;
+
+            _fading = true;
         }
     }
 }

@@ -514,8 +514,8 @@ namespace Blocks.States
             }
 
             var loggedIn = true;
-            // Updated before the later player-changed test, so that test always sees the same
-            // index and LoadData below never runs here.
+            // The later player-changed test compares with the player from before this call.
+            int previousPlayer = _lastActivePlayer;
             _lastActivePlayer = (int)InputManager.Instance.PlayerIndex;
             if (Blocks.StorageDevice == null && _storageLocationRequested == false && _useStorageDevice == true)
             {
@@ -553,7 +553,7 @@ namespace Blocks.States
             }
 
             // Only load from storage if player changed
-            if (_lastActivePlayer != (int)InputManager.Instance.PlayerIndex)
+            if (previousPlayer != (int)InputManager.Instance.PlayerIndex)
                 UserData.Instance.LoadData();
 
             // Always load options
@@ -591,7 +591,8 @@ namespace Blocks.States
             }
             else
             {
-                // Subscribes on every successful pick; repeated picks add the handler again.
+                // Unsubscribed first, so repeated picks keep a single handler.
+                StorageDevice.DeviceChanged -= UserData.DeviceChangedHandler;
                 StorageDevice.DeviceChanged += UserData.DeviceChangedHandler;
             }
 

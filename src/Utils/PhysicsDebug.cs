@@ -47,10 +47,11 @@ namespace Blocks.Utils
 
         public void Draw()
         {
-            // Nothing is drawn when the list is empty or disabled. Oversized batches are skipped,
-            // though they are still cleared on the next drawn frame.
+            // Nothing is drawn when the list is empty or disabled, and oversized batches are
+            // skipped; the list is cleared either way.
             if (_vertices.Count == 0 || _vertices.Count >= 32767 || !_enabled)
             {
+                _vertices.Clear();
                 return;
             }
 

@@ -461,8 +461,10 @@ namespace Blocks.Utils
                         }
                         finally
                         {
-                            stream.Close();
-                            reader.Close();
+                            if (stream != null)
+                                stream.Close();
+                            if (reader != null)
+                                reader.Close();
                         }
                     }
                 }
@@ -512,13 +514,17 @@ namespace Blocks.Utils
                     catch (Exception e)
                     {
                         System.Console.WriteLine("File IO Error: " + e.Message);
-                        stream.Close();
-                        writer.Close();
+                        if (stream != null)
+                            stream.Close();
+                        if (writer != null)
+                            writer.Close();
                     }
                     finally
                     {
-                        stream.Close();
-                        writer.Close();
+                        if (stream != null)
+                            stream.Close();
+                        if (writer != null)
+                            writer.Close();
                     }
                 }
             }
@@ -623,8 +629,10 @@ namespace Blocks.Utils
                     }
                     finally
                     {
-                        stream.Close();
-                        writer.Close();
+                        if (stream != null)
+                            stream.Close();
+                        if (writer != null)
+                            writer.Close();
                     }
                 }
             }
@@ -736,14 +744,18 @@ namespace Blocks.Utils
                     catch (Exception e)
                     {
                         System.Console.WriteLine("Error loading replay: " + e.Message);
-                        stream.Close();
-                        reader.Close();
+                        if (stream != null)
+                            stream.Close();
+                        if (reader != null)
+                            reader.Close();
                         return false;
                     }
                     finally
                     {
-                        stream.Close();
-                        reader.Close();
+                        if (stream != null)
+                            stream.Close();
+                        if (reader != null)
+                            reader.Close();
                     }
                 }
             }
@@ -859,8 +871,10 @@ namespace Blocks.Utils
                     }
                     finally
                     {
-                        stream.Close();
-                        writer.Close();
+                        if (stream != null)
+                            stream.Close();
+                        if (writer != null)
+                            writer.Close();
                     }
                 }
             }
@@ -917,14 +931,18 @@ namespace Blocks.Utils
                     catch (Exception e)
                     {
                         System.Console.WriteLine("Error loading options: " + e.Message);
-                        stream.Close();
-                        reader.Close();
+                        if (stream != null)
+                            stream.Close();
+                        if (reader != null)
+                            reader.Close();
                         return;
                     }
                     finally
                     {
-                        stream.Close();
-                        reader.Close();
+                        if (stream != null)
+                            stream.Close();
+                        if (reader != null)
+                            reader.Close();
                     }
                 }
             }
@@ -1011,10 +1029,10 @@ namespace Blocks.Utils
                 {
                     level = 5 * bucket + i;
 
-                    // A level index is counted only when it is below NumLevels - 5, so levels in
-                    // the last five positions never add to a bucket. With 23 levels only indices 5
-                    // to 17 can count: bucket 3 can reach at most 3 completed and bucket 4 none.
-                    if (level < AssetManager.Instance.NumLevels - 5 && level < AssetManager.Instance.NumLevels && DataExists(AssetManager.Instance.LevelsInOrder[level].UID))
+                    // A level index is counted only when it is below the last row, which has no
+                    // row after it to open. With 23 levels indices 5 to 19 can count, so bucket 3
+                    // can open the last row and bucket 4 counts none.
+                    if (level < 5 * ((AssetManager.Instance.NumLevels - 1) / 5) && level < AssetManager.Instance.NumLevels && DataExists(AssetManager.Instance.LevelsInOrder[level].UID))
                     {
                         nCompleted ++;
                     }

@@ -9,6 +9,7 @@ using Blocks.States;
 using Blocks.Utils;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Media;
 using Xunit;
 
 namespace Blocks.Tests
@@ -138,6 +139,9 @@ namespace Blocks.Tests
             {
                 LevelPlay.ToLevelSelect(d);
                 d.Input("A");
+                // The night music of the menus fades out, and the day music of level 1 fades in.
+                Assert.True(d.Until(() => MediaPlayer.Volume < 0.5f));
+                Assert.True(d.Until(() => MediaPlayer.Song.Name == "Audio/Music/Sunny Skies" && MediaPlayer.Volume == 1f));
                 Assert.True(d.Until(() => LevelPlay.Active("Game")));
                 for (int page = 1; page <= 5; page++)
                 {
@@ -251,6 +255,15 @@ namespace Blocks.Tests
                 d.Input("B");
                 Assert.True(d.Until(() => LevelPlay.Active("LevelSelect")));
 
+                // A replay file held by another program gives no ghost.
+                using (File.Open(d.SavePath("101.replay"), FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+                {
+                    LevelPlay.Start(d);
+                    Assert.Equal(ReplayMode.NONE, level.ReplayMode);
+                }
+                d.Input("B");
+                Assert.True(d.Until(() => LevelPlay.Active("LevelSelect")));
+
                 // In the full version X plays the whole replay, which returns to level select by itself.
                 Guide.SimulateFullVersion(true);
                 d.Input("X");
@@ -297,6 +310,15 @@ namespace Blocks.Tests
                 Assert.False(LevelPlay.Drawn("Textures/GUI/Locked"));
                 LevelPlay.Select(d, 16);
                 Assert.True(LevelPlay.Drawn("Textures/GUI/Locked"));
+
+                // With user.bin held by another program, PLAY still reaches level select.
+                d.Input("Back");
+                Assert.True(d.Until(() => LevelPlay.Active("Menu") && LevelPlay.Settled));
+                using (File.Open(d.SavePath("user.bin"), FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+                {
+                    d.Input("A");
+                    Assert.True(d.Until(() => LevelPlay.Active("LevelSelect") && LevelPlay.Settled));
+                }
             }
         }
 

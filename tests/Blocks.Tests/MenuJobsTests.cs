@@ -122,6 +122,16 @@ namespace Blocks.Tests
                 Assert.False(GameDriver.State("Option").Visible);
                 Assert.True(GameDriver.State("Menu").Active);
                 Assert.Equal(new byte[] { 1, 0, 1, 0, 0 }, File.ReadAllBytes(driver.SavePath("options.bin")));
+
+                // With options.bin held by another program, Options still opens and closes.
+                using (File.Open(driver.SavePath("options.bin"), FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+                {
+                    driver.Input("A");
+                    Assert.True(GameDriver.State("Option").Active);
+                    driver.Input("B");
+                    Assert.True(GameDriver.State("Menu").Active);
+                }
+                Assert.Equal(new byte[] { 1, 0, 1, 0, 0 }, File.ReadAllBytes(driver.SavePath("options.bin")));
             }
         }
 

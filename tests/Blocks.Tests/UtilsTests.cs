@@ -5,6 +5,7 @@ using System.Text;
 using Blocks.Utils;
 using Blocks.Utils.Tweening;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Xunit;
 
 namespace Blocks.Tests
@@ -45,6 +46,26 @@ namespace Blocks.Tests
             t.Start();
             t.Update(Step(0.6));
             Assert.Equal(1, calls);
+
+            // A callback may add the callback for the next run.
+            t.AddCallback(delegate { calls++; t.AddCallback(delegate { calls += 10; }); });
+            t.Start();
+            t.Update(Step(0.6));
+            Assert.Equal(2, calls);
+            t.Start();
+            t.Update(Step(0.6));
+            Assert.Equal(12, calls);
+        }
+
+        [Fact]
+        public void AColourFallsToALowerEndChannel()
+        {
+            TweenColor t = new TweenColor(new Color(200, 100, 0, 255), new Color(100, 100, 250, 0), 1.0f);
+            t.Start();
+            t.Update(Step(0.5));
+            Assert.Equal(new Color(150, 100, 125, 127), t.Value);
+            t.Update(Step(0.6));
+            Assert.Equal(new Color(100, 100, 250, 0), t.Value);
         }
 
         [Fact]

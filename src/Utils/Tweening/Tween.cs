@@ -449,13 +449,14 @@ namespace Blocks.Utils.Tweening
                     Finish();
                 }
 
-                foreach (TransitionCallback cb in _callbacks)
+                // The list is copied and cleared first, so a callback may add a callback for the
+                // next run.
+                TransitionCallback[] callbacks = _callbacks.ToArray();
+                _callbacks.Clear();
+                foreach (TransitionCallback cb in callbacks)
                 {
                     cb();
                 }
-                // The list is cleared after iterating, so a callback that adds a callback would
-                // change the list during the foreach.
-                _callbacks.Clear();
             }
             else if (_time < 0)
             {
@@ -468,11 +469,12 @@ namespace Blocks.Utils.Tweening
                     Reset();
                 }
 
-                foreach (TransitionCallback cb in _callbacks)
+                TransitionCallback[] callbacks = _callbacks.ToArray();
+                _callbacks.Clear();
+                foreach (TransitionCallback cb in callbacks)
                 {
                     cb();
                 }
-                _callbacks.Clear();
             }
         }
 

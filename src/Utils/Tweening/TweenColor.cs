@@ -34,8 +34,8 @@ namespace Blocks.Utils.Tweening
             set 
             {
                 _start = value;
-                // The byte cast wraps negative differences. For example, start R 200 and end R 100
-                // gives (byte)(-100) = 156, so a fading channel is treated as a rising one.
+                // The byte cast wraps negative differences, so the delta only tells whether a
+                // channel changes; Update eases by the signed difference of the ends.
                 _delta.R = (byte)(_end.R - _start.R);
                 _delta.G = (byte)(_end.G - _start.G);
                 _delta.B = (byte)(_end.B - _start.B);
@@ -104,28 +104,28 @@ namespace Blocks.Utils.Tweening
                 case EaseType.EASE_IN:
                     // A channel that does not change skips the ease call and keeps its exact start
                     // byte, avoiding rounding drift.
-                    _value.R = (_delta.R == 0 ? _start.R : (byte)_tweenFunction.EaseIn(time, _start.R, _delta.R, _duration));
-                    _value.G = (_delta.G == 0 ? _start.G : (byte)_tweenFunction.EaseIn(time, _start.G, _delta.G, _duration));
-                    _value.B = (_delta.B == 0 ? _start.B : (byte)_tweenFunction.EaseIn(time, _start.B, _delta.B, _duration));
-                    _value.A = (_delta.A == 0 ? _start.A : (byte)_tweenFunction.EaseIn(time, _start.A, _delta.A, _duration));
+                    _value.R = (_delta.R == 0 ? _start.R : (byte)_tweenFunction.EaseIn(time, _start.R, _end.R - _start.R, _duration));
+                    _value.G = (_delta.G == 0 ? _start.G : (byte)_tweenFunction.EaseIn(time, _start.G, _end.G - _start.G, _duration));
+                    _value.B = (_delta.B == 0 ? _start.B : (byte)_tweenFunction.EaseIn(time, _start.B, _end.B - _start.B, _duration));
+                    _value.A = (_delta.A == 0 ? _start.A : (byte)_tweenFunction.EaseIn(time, _start.A, _end.A - _start.A, _duration));
                     break;
                 case EaseType.EASE_OUT:
-                    _value.R = (_delta.R == 0 ? _start.R : (byte)_tweenFunction.EaseOut(time, _start.R, _delta.R, _duration));
-                    _value.G = (_delta.G == 0 ? _start.G : (byte)_tweenFunction.EaseOut(time, _start.G, _delta.G, _duration));
-                    _value.B = (_delta.B == 0 ? _start.B : (byte)_tweenFunction.EaseOut(time, _start.B, _delta.B, _duration));
-                    _value.A = (_delta.A == 0 ? _start.A : (byte)_tweenFunction.EaseOut(time, _start.A, _delta.A, _duration));
+                    _value.R = (_delta.R == 0 ? _start.R : (byte)_tweenFunction.EaseOut(time, _start.R, _end.R - _start.R, _duration));
+                    _value.G = (_delta.G == 0 ? _start.G : (byte)_tweenFunction.EaseOut(time, _start.G, _end.G - _start.G, _duration));
+                    _value.B = (_delta.B == 0 ? _start.B : (byte)_tweenFunction.EaseOut(time, _start.B, _end.B - _start.B, _duration));
+                    _value.A = (_delta.A == 0 ? _start.A : (byte)_tweenFunction.EaseOut(time, _start.A, _end.A - _start.A, _duration));
                     break;
                 case EaseType.EASE_IN_OUT:
-                    _value.R = (_delta.R == 0 ? _start.R : (byte)_tweenFunction.EaseInOut(time, _start.R, _delta.R, _duration));
-                    _value.G = (_delta.G == 0 ? _start.G : (byte)_tweenFunction.EaseInOut(time, _start.G, _delta.G, _duration));
-                    _value.B = (_delta.B == 0 ? _start.B : (byte)_tweenFunction.EaseInOut(time, _start.B, _delta.B, _duration));
-                    _value.A = (_delta.A == 0 ? _start.A : (byte)_tweenFunction.EaseInOut(time, _start.A, _delta.A, _duration));
+                    _value.R = (_delta.R == 0 ? _start.R : (byte)_tweenFunction.EaseInOut(time, _start.R, _end.R - _start.R, _duration));
+                    _value.G = (_delta.G == 0 ? _start.G : (byte)_tweenFunction.EaseInOut(time, _start.G, _end.G - _start.G, _duration));
+                    _value.B = (_delta.B == 0 ? _start.B : (byte)_tweenFunction.EaseInOut(time, _start.B, _end.B - _start.B, _duration));
+                    _value.A = (_delta.A == 0 ? _start.A : (byte)_tweenFunction.EaseInOut(time, _start.A, _end.A - _start.A, _duration));
                     break;
                 default:
-                    _value.R = (_delta.R == 0 ? _start.R : (byte)_tweenFunction.EaseNone(time, _start.R, _delta.R, _duration));
-                    _value.G = (_delta.G == 0 ? _start.G : (byte)_tweenFunction.EaseNone(time, _start.G, _delta.G, _duration));
-                    _value.B = (_delta.B == 0 ? _start.B : (byte)_tweenFunction.EaseNone(time, _start.B, _delta.B, _duration));
-                    _value.A = (_delta.A == 0 ? _start.A : (byte)_tweenFunction.EaseNone(time, _start.A, _delta.A, _duration));
+                    _value.R = (_delta.R == 0 ? _start.R : (byte)_tweenFunction.EaseNone(time, _start.R, _end.R - _start.R, _duration));
+                    _value.G = (_delta.G == 0 ? _start.G : (byte)_tweenFunction.EaseNone(time, _start.G, _end.G - _start.G, _duration));
+                    _value.B = (_delta.B == 0 ? _start.B : (byte)_tweenFunction.EaseNone(time, _start.B, _end.B - _start.B, _duration));
+                    _value.A = (_delta.A == 0 ? _start.A : (byte)_tweenFunction.EaseNone(time, _start.A, _end.A - _start.A, _duration));
                     break;
             }
         }
