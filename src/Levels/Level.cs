@@ -675,11 +675,6 @@ namespace Blocks.Levels
 
                 AdjustThrusters(ThrusterAdjust.BOTH_OFF);
 
-                // The success sound takes the flags from the previous frame. _newRecord and
-                // _levelsUnlocked are only set below, so on the winning frame only _perfection can
-                // be true here.
-                SoundManager.Instance.PlaySuccess(_newRecord || _perfection || _levelsUnlocked);
-
                 // Only a real run stores times. A FULL replay shows the win animation but never
                 // touches saved data.
                 if (_replayMode != ReplayMode.FULL)
@@ -707,6 +702,9 @@ namespace Blocks.Levels
                         UserData.Instance.ReplayIsValid = true;
                     UserData.Instance.Save(_levelDefinition.UID);
                 }
+
+                // The success sound takes the flags set just above.
+                SoundManager.Instance.PlaySuccess(_newRecord || _perfection || _levelsUnlocked);
             }
 
             // The previous percentage is kept so UpdateLantern can detect which threshold was
