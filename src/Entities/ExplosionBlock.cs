@@ -49,7 +49,6 @@ namespace Blocks.Entities
         private int _id;
         private bool _active;
         private Vector3 _activePosition;
-        private Matrix _activeOrientation;
         private float _explodeTime;
 
         private Emitter _explosionEmitter;
@@ -93,7 +92,6 @@ namespace Blocks.Entities
             // The spawn position is kept because Explode moves the body to the origin; Reset and
             // the emitters use this copy.
             _activePosition = position;
-            _activeOrientation = orientation;
             // Reset also clears any emitters, which are still null here.
             Reset();
         }
@@ -126,7 +124,7 @@ namespace Blocks.Entities
             _explodeTime = 0.0f;
             // Reactivates the body that Explode set inactive, so a reset block collides again.
             CollisionSkin.Owner.SetActive();
-            SetTransform(_activePosition, _activeOrientation);
+            SetTransform(_activePosition, Matrix.Identity);
             RemoveEmitters();
         }
 

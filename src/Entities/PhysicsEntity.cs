@@ -36,7 +36,8 @@ namespace Blocks.Entities
         {
             get { return _drawablePosition;  }
             // Setting the position moves the physics body and keeps its current orientation.
-            set { SetTransform(value, _physicsObj.Orientation); }
+            // Under JigLibX Orientation also holds the skin's own rotation, so the body's is used.
+            set { SetTransform(value, _physicsObj.Body != null ? _physicsObj.Body.Orientation : _physicsObj.Orientation); }
         }
 
         public override Matrix Orientation

@@ -98,12 +98,13 @@ namespace Blocks.Tests
         [Fact]
         public void SettingThePositionKeepsTheBodysRotation()
         {
-            PhysicsBox crate = Crate(new Vector3(0, 20, 0), PhysicsType.Static);
-            Matrix turned = Matrix.CreateRotationZ(0.5f);
-            crate.SetTransform(new Vector3(0, 20, 0), turned);
-            crate.Position = new Vector3(10, 20, 0);
-            Assert.Equal(10f, At(crate).X, 3);
-            Assert.Equal(turned.Up.X, crate.Orientation.Up.X, 3);
+            // Built turned by 0.3, then its body turned by 0.5.
+            PhysicsBox block = new PhysicsBox(null, null, new Vector3(0, 20, 0), Matrix.CreateRotationZ(0.3f), new Vector3(7.5f), Level, 0f, PhysicsType.Static, false);
+            block.SetTransform(new Vector3(0, 20, 0), Matrix.CreateRotationZ(0.5f));
+            Assert.Equal(Matrix.CreateRotationZ(0.8f).Up.X, block.Orientation.Up.X, 3);
+            block.Position = new Vector3(10, 20, 0);
+            Assert.Equal(10f, At(block).X, 3);
+            Assert.Equal(Matrix.CreateRotationZ(0.8f).Up.X, block.Orientation.Up.X, 3);
         }
 
         [Fact]
