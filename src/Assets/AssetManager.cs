@@ -792,7 +792,7 @@ namespace Blocks.Assets
                 _assetLoadedCount++;
                 // Percent counts only the extra assets. It stays 0 while the manifest and levels
                 // load, then reaches 1 on the last asset.
-                _loadPercent = (float)_assetLoadedCount / (float)_assetsToLoad.Count;
+                _loadPercent = (float)_assetLoadedCount / _assetsToLoad.Count;
                 return false;
             }
 
@@ -961,7 +961,7 @@ namespace Blocks.Assets
         /// <returns>A texture atlas object.</returns>
         private Texture2D LoadTextureAtlas(List<string> paths)
         {
-            int numTextures = 1;
+            int numRows = 1;
             int widths = 1;
 
             // Find out how many individual textures we have to make the atlas
@@ -984,7 +984,7 @@ namespace Blocks.Assets
             if (totalWidth <= 4096)
             {
                 widths = textures.Length;
-                numTextures = 1;
+                numRows = 1;
             }
             // Use 2 dimensionally padded atlas second
             else if (totalWidth <= 8192) // 2 squared textures size limit
@@ -993,19 +993,19 @@ namespace Blocks.Assets
                 // 4096. For example 256-wide textures give 16 per row, and 20 textures need two
                 // rows.
                 widths = 4096 / textures[0].Width;
-                numTextures = 2;
+                numRows = 2;
             }
             // Use three or more rows last
             else
             {
                 // As many rows as the textures need, so every texture gets a slot.
                 widths = 4096 / textures[0].Width;
-                numTextures = (textures.Length + widths - 1) / widths;
+                numRows = (textures.Length + widths - 1) / widths;
             }
 
             // Calculate max width and height from atlas
             int maxWidth = textures[0].Width * widths;
-            int maxHeight = textures[0].Height * numTextures;
+            int maxHeight = textures[0].Height * numRows;
 
             // Make a global texture that is the right size to hold all textures side by side
             Color[] atlas = new Color[maxWidth * maxHeight];
@@ -1015,7 +1015,7 @@ namespace Blocks.Assets
             // textures in an atlas must share its size.
             int textureNum = 0;
             // Loop through textures and add
-            for (int a = 0; a < numTextures; a++)
+            for (int a = 0; a < numRows; a++)
             {
                 for (int w = 0; w < widths; w++)
                 {
@@ -1028,14 +1028,14 @@ namespace Blocks.Assets
             }
 
             // Make an atlas of all textures side by side
-            Texture2D textureAtlas = new Texture2D(Blocks.Device, textures[0].Width * widths, textures[0].Height * numTextures,
+            Texture2D textureAtlas = new Texture2D(Blocks.Device, textures[0].Width * widths, textures[0].Height * numRows,
                                                     1, TextureUsage.AutoGenerateMipMap, SurfaceFormat.Color);
 
             // Fill with data
             textureAtlas.SetData<Color>(atlas);
 
             // Set metadata
-            TextureAtlasInfo info = new TextureAtlasInfo(numTextures, widths, textures.Length);
+            TextureAtlasInfo info = new TextureAtlasInfo(numRows, widths, textures.Length);
 
             // Shaders read this info to turn a texture number into an offset. It must match the
             // row and column layout written above.
