@@ -331,7 +331,7 @@ namespace Blocks.Entities
                     //Push it into our index build list
                     for (int i = 0; i < indexArray.Length; i++)
                     {
-                        int val = (int)indexArray[i];
+                        int val = indexArray[i];
                         // Rebased indices can exceed 65535, which is why the batch uses a 32-bit
                         // index buffer.
                         val += startingIndex;

@@ -189,8 +189,7 @@ namespace Blocks.Entities
             {
                 if (e is Batch)
                 {
-                    List<Entity> list = (e as Batch).Entities;
-                    foreach (Entity f in list)
+                    foreach (Entity f in (e as Batch).Entities)
                     {
                         PhysicsEntity pe = GetPhysicsEntityHelper(f, skin);
                         if (pe != null)
