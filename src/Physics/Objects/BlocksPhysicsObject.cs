@@ -165,7 +165,7 @@ namespace Blocks.Physics.Objects
             else if (BlocksPhysics.Instance.PhysicsFramework == PhysicsFramework.OOPS)
             {
                 // Oops forces are scaled to 45%, so a force of 10 becomes 4.5.
-                force *= .45f;
+                force *= BlocksPhysics.OOPS_FORCE_RATIO;
                 if (forceType == ForceType.LOCAL)
                     _rigidBody.ApplyLocalForce(ref force);
                 else
@@ -184,7 +184,7 @@ namespace Blocks.Physics.Objects
                 _controller.ApplyForceAt(force, position, forceType);
             else if (BlocksPhysics.Instance.PhysicsFramework == PhysicsFramework.OOPS)
             {
-                force *= .45f;
+                force *= BlocksPhysics.OOPS_FORCE_RATIO;
                 if (forceType == ForceType.LOCAL)
                 {
                     // For a local force, both the force and the point are rotated into world space
