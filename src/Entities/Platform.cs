@@ -76,7 +76,7 @@ namespace Blocks.Entities
             AddBox(new Vector3(6.1f, 0.75f, 0f), Matrix.Identity, new Vector3(2f, 3.75f, 10f), material);
 
             // Must follow every AddBox call so the compound includes all three boxes.
-            Finalize(7.5f, new Vector3(0.0f, 14.5f, 0.0f), Matrix.Identity);
+            Finalize(PhysicsSettings.PLATFORM_MASS, new Vector3(0.0f, 14.5f, 0.0f), Matrix.Identity);
 
             //Create Ghost platform
             _ghostPlatform = new Entity(AssetManager.Instance.GetModel("Platform"),
@@ -170,7 +170,7 @@ namespace Blocks.Entities
                 // Force is skipped during a full replay so the physics body does not drift while
                 // the ghost plays back.
                 if (_replayMode != ReplayMode.FULL) 
-                    ApplyForceAt(Vector3.Up * 800f, Vector3.Left * 0.88f, ForceType.LOCAL);
+                    ApplyForceAt(Vector3.Up * PhysicsSettings.PLATFORM_THRUSTER_FORCE, Vector3.Left * PhysicsSettings.PLATFORM_THRUSTER_OFFSET, ForceType.LOCAL);
 
                 _platformFire[0].Visible = true;
                 _platformFire[1].Visible = true;
@@ -190,7 +190,7 @@ namespace Blocks.Entities
             if (_thrustersRight)
             {
                 if (_replayMode != ReplayMode.FULL) 
-                    ApplyForceAt(Vector3.Up * 800f, Vector3.Right * 0.88f, ForceType.LOCAL);
+                    ApplyForceAt(Vector3.Up * PhysicsSettings.PLATFORM_THRUSTER_FORCE, Vector3.Right * PhysicsSettings.PLATFORM_THRUSTER_OFFSET, ForceType.LOCAL);
               
                 _platformFire[2].Visible = true;
                 _platformFire[3].Visible = true;
