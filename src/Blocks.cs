@@ -391,7 +391,7 @@ namespace Blocks
 
                     // This is scaled by height against 1080. For example, 720 / 1080 = 0.667 and
                     // 900 / 1080 = 0.833. Width does not affect the scale.
-                    _resolutionScale = (float)height / 1080.0f;
+                    _resolutionScale = height / 1080.0f;
 
                 }
 
@@ -462,7 +462,7 @@ namespace Blocks
             viewport = _device.Viewport;
             // A ratio above 1.5 counts as widescreen. 1280 / 720 = 1.78 is widescreen, and 640 /
             // 480 = 1.33 is not.
-            _isWidescreen = ((float)viewport.Width / (float)_device.Viewport.Height) > 1.5f;
+            _isWidescreen = ((float)viewport.Width / _device.Viewport.Height) > 1.5f;
 
             // With a variable timestep, Update and Draw run once per frame and gameTime's elapsed
             // time varies. Anything that moves must scale by it.

@@ -140,8 +140,7 @@ namespace Blocks.Cameras
         {
             // View = inverse translation then rotation: move the world so the camera sits at the
             // origin, then turn it.
-            Matrix temp = Matrix.Invert(Matrix.CreateTranslation(_position));
-            _view = temp * _rotation;
+            _view = Matrix.Invert(Matrix.CreateTranslation(_position)) * _rotation;
         }
     }
 }
