@@ -504,7 +504,7 @@ namespace Blocks.Levels
             Model crateModel = AssetManager.Instance.GetModel("Crate");
             Model platformModel = AssetManager.Instance.GetModel("Platform");
 
-            _crate = new PhysicsBox(crateModel, AssetManager.Instance.GetMaterial("Crate"), new Vector3(0,20,0), Matrix.Identity, new Vector3(7.5f, 7.5f, 7.5f), _cratePhysicsMaterial, 5.0f, PhysicsType.Dynamic, true);
+            _crate = new PhysicsBox(crateModel, AssetManager.Instance.GetMaterial("Crate"), new Vector3(0,20,0), Matrix.Identity, new Vector3(7.5f, 7.5f, 7.5f), _cratePhysicsMaterial, PhysicsSettings.CRATE_MASS, PhysicsType.Dynamic, true);
             _crate.SetCollisionCallback(CollisionCallback);
             _crate.SetShadowStandIn(AssetManager.Instance.GetModel("Box"));
 
@@ -591,7 +591,7 @@ namespace Blocks.Levels
         public void UpdateCrateForce()
         {
             Vector3 dirVector = _platform.Position - _crate.Position;
-            float forceScalar = 200.0f / dirVector.LengthSquared();
+            float forceScalar = PhysicsSettings.CRATE_PLATFORM_ATTRACTION_FORCE / dirVector.LengthSquared();
             _crate.ApplyForce(dirVector * forceScalar, ForceType.WORLD);
         }
 
@@ -723,7 +723,7 @@ namespace Blocks.Levels
             if (!_levelLoaded)
                 return;
 
-            float wingWingOffsetX = 0, wingMiddleOffsetX = 0, wingTopOffsetX = 0;
+            float wingBottomOffsetX = 0, wingMiddleOffsetX = 0, wingTopOffsetX = 0;
             // The fill rises with progress, from -1.75 at 0 percent to 7.5 at 100 percent. At 50
             // percent it sits at 2.875.
             float fillOffsetY = -1.75f + _winPercent * 9.25f;
@@ -750,7 +750,7 @@ namespace Blocks.Levels
             {
                 // Over 0.20 to 0.25 this goes from 0 to 0.5, which matches the fixed 0.5 used in
                 // the later stages.
-                wingWingOffsetX = (_winPercent - 0.2f) * 10;
+                wingBottomOffsetX = (_winPercent - 0.2f) * 10;
                 _lanternBottomStream.Stop();
                 _lanternMiddleStream.Stop();
                 _lanternTopStream.Stop();
@@ -760,7 +760,7 @@ namespace Blocks.Levels
             }
             else if (_winPercent <= 0.45f)
             {
-                wingWingOffsetX = 0.5f;
+                wingBottomOffsetX = 0.5f;
                 _lanternBottomStream.Start();
                 _lanternMiddleStream.Stop();
                 _lanternTopStream.Stop();
@@ -770,7 +770,7 @@ namespace Blocks.Levels
             }
             else if (_winPercent <= 0.5f)
             {
-                wingWingOffsetX = 0.5f;
+                wingBottomOffsetX = 0.5f;
                 // Over 0.45 to 0.50 this goes from 0 to 1.0, which matches the fixed middle offset
                 // used afterwards.
                 wingMiddleOffsetX = (_winPercent - 0.45f) * 20;
@@ -783,7 +783,7 @@ namespace Blocks.Levels
             }
             else if (_winPercent <= 0.7f)
             {
-                wingWingOffsetX = 0.5f;
+                wingBottomOffsetX = 0.5f;
                 wingMiddleOffsetX = 1.0f;
                 _lanternBottomStream.Start();
                 _lanternMiddleStream.Start();
@@ -794,11 +794,11 @@ namespace Blocks.Levels
             }
             else if (_winPercent <= 0.75f)
             {
-                wingWingOffsetX = 0.5f;
+                wingBottomOffsetX = 0.5f;
                 wingMiddleOffsetX = 1.0f;
                 // The multiplier is 30 here, so over 0.70 to 0.75 the offset goes from 0 to 1.5.
                 // That matches the fixed top offset used afterwards.
-                wingTopOffsetX = (_winPercent - 0.7f) * INPUT_IDLE_FAIL_TIME;
+                wingTopOffsetX = (_winPercent - 0.7f) * 30;
                 _lanternBottomStream.Start();
                 _lanternMiddleStream.Start();
                 _lanternTopStream.Stop();
@@ -808,7 +808,7 @@ namespace Blocks.Levels
             }
             else if (_winPercent < 1.0f)
             {
-                wingWingOffsetX = 0.5f;
+                wingBottomOffsetX = 0.5f;
                 wingMiddleOffsetX = 1.0f;
                 wingTopOffsetX = 1.5f;
                 _lanternBottomStream.Start();
@@ -820,7 +820,7 @@ namespace Blocks.Levels
             }
             else
             {
-                wingWingOffsetX = 0.5f;
+                wingBottomOffsetX = 0.5f;
                 wingMiddleOffsetX = 1.0f;
                 wingTopOffsetX = 1.5f;
                 _lanternBottomStream.Start();
@@ -833,10 +833,10 @@ namespace Blocks.Levels
 
             // Left wings move toward +X and right wings toward -X by the same offset, so each pair
             // opens symmetrically about the lantern at x = -10.
-            _lanternWingL1.Position = _islandPosition + new Vector3(-9.7f + wingWingOffsetX, 5.25f, 10);
+            _lanternWingL1.Position = _islandPosition + new Vector3(-9.7f + wingBottomOffsetX, 5.25f, 10);
             _lanternWingL2.Position = _islandPosition + new Vector3(-9.7f + wingMiddleOffsetX, 7.95f, 10);
             _lanternWingL3.Position = _islandPosition + new Vector3(-9.7f + wingTopOffsetX, 10.65f, 10);
-            _lanternWingR1.Position = _islandPosition + new Vector3(-10.3f - wingWingOffsetX, 5.25f, 10);
+            _lanternWingR1.Position = _islandPosition + new Vector3(-10.3f - wingBottomOffsetX, 5.25f, 10);
             _lanternWingR2.Position = _islandPosition + new Vector3(-10.3f - wingMiddleOffsetX, 7.95f, 10);
             _lanternWingR3.Position = _islandPosition + new Vector3(-10.3f - wingTopOffsetX, 10.65f, 10);
             _lanternFill.Position = _islandPosition + new Vector3(-10, fillOffsetY, 11.5f);
@@ -925,7 +925,7 @@ namespace Blocks.Levels
             if (_movableBlocks == null || _movableBlocks.Length == 0)
                 return;
 
-            float prevMovableBlockTime = (float)_movableBlockTime;
+            float prevMovableBlockTime = _movableBlockTime;
             _movableBlockTime += (float)gt.ElapsedGameTime.TotalSeconds;
             for (int i = 0; i < _movableBlocks.Length; i++)
             {
@@ -935,10 +935,10 @@ namespace Blocks.Levels
                 MovableBlockDefinition mbDef = _levelDefinition.MovableBlocks[i];
                 if (_movableBlockTime > mbDef.Delay)
                 {
-                    float tempMBTime = (float)(_movableBlockTime - mbDef.Delay);
+                    float tempMBTime = _movableBlockTime - mbDef.Delay;
                     tempMBTime %= mbDef.Time;
 
-                    float tempPrevMBTime = (float)(prevMovableBlockTime - mbDef.Delay);
+                    float tempPrevMBTime = prevMovableBlockTime - mbDef.Delay;
                     tempPrevMBTime %= mbDef.Time;
 
                     float halfMBTime = mbDef.Time / 2;
@@ -1982,16 +1982,16 @@ namespace Blocks.Levels
         /// 900). The push has a fixed magnitude of 100000 and stays in the XY play plane. A true
         /// result means the object was hit, and a hit on the crate fails the level.
         /// </summary>
-        public bool ExplosionForce(PhysicsEntity obj, ExplosionBlock boom, bool rumble)
+        public bool ExplosionForce(PhysicsEntity entity, ExplosionBlock boom, bool rumble)
         {
-            if (Vector3.DistanceSquared(obj.Position, boom.ActivePosition) < 900.0f)
+            if (Vector3.DistanceSquared(entity.Position, boom.ActivePosition) < ExplosionBlock.EXPLOSION_RADIUS_SQUARED)
             {
-                Vector3 explosionForce = obj.Position - boom.ActivePosition;
+                Vector3 explosionForce = entity.Position - boom.ActivePosition;
                 explosionForce.Normalize();
-                explosionForce *= 1000f * 100;
+                explosionForce *= ExplosionBlock.EXPLOSION_FORCE;
                 explosionForce.Z = 0;
 
-                obj.ApplyForce(explosionForce, ForceType.WORLD);
+                entity.ApplyForce(explosionForce, ForceType.WORLD);
 
                 InputManager.Instance.RumbleLowFreq(1.0f);
 
@@ -2015,7 +2015,7 @@ namespace Blocks.Levels
                 {
                     if (_explosionBlocks[i] != boom && _explosionBlocks[i].Active && _explosionBlocks[i].ExplodeTime <= 0)
                     {
-                        if (Vector3.DistanceSquared(_explosionBlocks[i].ActivePosition, boom.ActivePosition) < 900.0f)
+                        if (Vector3.DistanceSquared(_explosionBlocks[i].ActivePosition, boom.ActivePosition) < ExplosionBlock.EXPLOSION_RADIUS_SQUARED)
                         {
                             _explosionBlocks[i].Prime(currTime, true);
                             chainCount++;
@@ -2069,8 +2069,7 @@ namespace Blocks.Levels
             // reproduces exactly what was heard.
             if (owner == _crate && collidee != _platform)
             {
-                Vector3 velocityVector = _crate.GetVelocity();
-                float len = velocityVector.Length();
+                float len = _crate.GetVelocity().Length();
                 if (SoundManager.Instance.PlayRandomWood(len))
                 {
                     UserData.Instance.AddCrateSoundData(len, _levelTime);
