@@ -69,8 +69,8 @@ namespace Blocks.States
         {
             _bg = AssetManager.Instance.GetTexture("GUIBackground");
 
-            Int32 bgW = (Int32)((float)_bg.Width * BACKGROUND_SCALE);
-            Int32 bgH = (Int32)((float)_bg.Height * BACKGROUND_SCALE);
+            Int32 bgW = (Int32)(_bg.Width * BACKGROUND_SCALE);
+            Int32 bgH = (Int32)(_bg.Height * BACKGROUND_SCALE);
 
             _clearDataAsk = AssetManager.Instance.GetTexture("ClearDataAsk");
             _clearDataDone = AssetManager.Instance.GetTexture("ClearDataDone");

@@ -77,7 +77,7 @@ namespace Blocks.States
             _fadeTextIn = new Utils.Tweening.TweenFloat(
                 0,
                 1,
-                1,
+                FADE_TIME,
                 0,
                 false,
                 Utils.Tweening.TweenType.LINEAR,
@@ -87,7 +87,7 @@ namespace Blocks.States
             _fadeTextOut = new Utils.Tweening.TweenFloat(
                 1, //start value
                 0, //end value
-                1, //duration
+                FADE_TIME, //duration
                 CREDIT_DELAY, //delay
                 false, //looping
                 Utils.Tweening.TweenType.LINEAR, //lerp type
@@ -97,7 +97,7 @@ namespace Blocks.States
             _darken = new Utils.Tweening.TweenFloat(
                 0,
                 1,
-                1,
+                DARKEN_TIME,
                 0,
                 false,
                 Utils.Tweening.TweenType.LINEAR,

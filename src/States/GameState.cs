@@ -192,7 +192,7 @@ namespace Blocks.States
             _darkenColor = Color.TransparentBlack;
             // Fades the overlay alpha from 0 to 255 * 0.5 = 127.5, which Draw truncates to a byte
             // alpha of 127. It starts idle, so nothing is darkened until Darken is called.
-            _darkenTween = new TweenFloat(0.0f, 255.0f * DARKEN_AMOUNT, REPLAY_TEXT_RATIO, 0.0f, false, TweenType.LINEAR, EaseType.NONE);
+            _darkenTween = new TweenFloat(0.0f, 255.0f * DARKEN_AMOUNT, 0.75f, 0.0f, false, TweenType.LINEAR, EaseType.NONE);
             TweenManager.Instance.AddTween(_darkenTween);
 
             // Capacity 8 matches the "00:00:00" layout that SecondsToString rewrites every frame.
@@ -663,7 +663,7 @@ namespace Blocks.States
             float countdownScale = 1.0f;
             // Countdown digits are drawn at half size. Tutorial pages use the resolution scale
             // instead.
-            float adjustScale = 0.5f;
+            float adjustScale = COUNTDOWN_SCALE;
             Vector2 textLocation = Blocks.ScreenCenter;
 
             switch (_countdownStatus)

@@ -90,10 +90,10 @@ namespace Blocks.States
 
             _arrowUpRect = new Rectangle(0, 0, (int)(_arrowTexture.Width * ARROW_SCALE * Blocks.ResolutionScale), (int)(_arrowTexture.Height * ARROW_SCALE * Blocks.ResolutionScale));
             _arrowDownRect = new Rectangle(0, 0, (int)(_arrowTexture.Width * ARROW_SCALE * Blocks.ResolutionScale), (int)(_arrowTexture.Height * ARROW_SCALE * Blocks.ResolutionScale));
-            _arrowUpRect.X = (int)Blocks.ScreenCenter.X + (int)((float)Blocks.ScreenRectangle.Width / 2.7f);
-            _arrowUpRect.Y = (int)Blocks.ScreenCenter.Y - (int)((float)Blocks.ScreenRectangle.Height / 3f);
-            _arrowDownRect.X = (int)Blocks.ScreenCenter.X + (int)((float)Blocks.ScreenRectangle.Width / 2.7f);
-            _arrowDownRect.Y = (int)Blocks.ScreenCenter.Y + (int)((float)Blocks.ScreenRectangle.Height / 3f);
+            _arrowUpRect.X = (int)Blocks.ScreenCenter.X + (int)(Blocks.ScreenRectangle.Width / 2.7f);
+            _arrowUpRect.Y = (int)Blocks.ScreenCenter.Y - (int)(Blocks.ScreenRectangle.Height / 3f);
+            _arrowDownRect.X = (int)Blocks.ScreenCenter.X + (int)(Blocks.ScreenRectangle.Width / 2.7f);
+            _arrowDownRect.Y = (int)Blocks.ScreenCenter.Y + (int)(Blocks.ScreenRectangle.Height / 3f);
 
             _arrowCenter = new Vector2(_arrowTexture.Width / 2f, _arrowTexture.Height / 2f);
         }

@@ -118,7 +118,7 @@ namespace Blocks.States
                 return;
 
             // Setup physics
-            Physics.BlocksPhysics.Instance.Initialize(Physics.PhysicsFramework.JIGLIBX, new Vector3(0, -30, 0));
+            Physics.BlocksPhysics.Instance.Initialize(Physics.PhysicsFramework.JIGLIBX, new Vector3(0, PhysicsSettings.GRAVITY, 0));
             // Physics starts paused, so nothing is simulated until the game unpauses it.
             Physics.BlocksPhysics.Instance.Paused = true;
 

@@ -280,8 +280,8 @@ namespace Blocks.States
         {
             Blocks.PostProcessEnabled = this._optionBloom;
             // Audio is all-or-nothing: checked means full volume, unchecked means silent.
-            Blocks.MusicVolume = this._optionMusic ? 1.0f : 0.0f ;
-            Blocks.SoundVolume = this._optionSFX ? 1.0f : 0.0f;
+            Blocks.MusicVolume = this._optionMusic ? Blocks.MAX_MUSIC_VOLUME : 0.0f ;
+            Blocks.SoundVolume = this._optionSFX ? Blocks.MAX_SFX_VOLUME : 0.0f;
             Blocks.GhostBlock = this._optionGhost;
             Blocks.InvertControls = this._optionReverse;
 
