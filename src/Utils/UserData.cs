@@ -1108,12 +1108,12 @@ namespace Blocks.Utils
                     foreach (BlocksExternalLibrary.Level.LevelDefinition level in AssetManager.Instance.LevelsInOrder)
                     {
                         level.ReplayExists = false;
-                        string returnPath = container.Path + "\\" + ((int)level.UID) + ".replay";
-                        if (File.Exists(returnPath))
+                        string replayPath = container.Path + "\\" + ((int)level.UID) + ".replay";
+                        if (File.Exists(replayPath))
                         {
                             try
                             {
-                                File.Delete(returnPath);
+                                File.Delete(replayPath);
                             }
                             catch (System.Exception saveError)
                             {

@@ -117,8 +117,7 @@ namespace Blocks.Utils
             // area ends up aligned to the right or bottom edge and spills past the left or top.
             if (rect.Right > Blocks.TitleSafeArea.Right)
             {
-                Rectangle titleSafeArea = Blocks.TitleSafeArea;
-                rect.X = titleSafeArea.Right - rect.Width;
+                rect.X = Blocks.TitleSafeArea.Right - rect.Width;
             }
 
             if (rect.Bottom > Blocks.TitleSafeArea.Bottom)
@@ -247,7 +246,7 @@ namespace Blocks.Utils
             int centiseconds = (int)((fractionalSeconds - (int)fractionalSeconds) * 100);
             int seconds = (int)fractionalSeconds % 60;
             // Minutes are capped at 99 so they fit two digits.
-            int minutes = (int)Math.Min((int)fractionalSeconds / 60, 99);
+            int minutes = Math.Min((int)fractionalSeconds / 60, 99);
 
             // and fill in the numbers
             // centiseconds

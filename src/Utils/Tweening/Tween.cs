@@ -45,13 +45,13 @@ namespace Blocks.Utils.Tweening
                 // A local copy is used because EaseInOut scales it, and the shared static must
                 // stay unchanged.
                 float S0 = S;
-                return delta * (float)(currentTime /= duration) * currentTime * ((S0 + 1) * currentTime - S0) + startValue;
+                return delta * (currentTime /= duration) * currentTime * ((S0 + 1) * currentTime - S0) + startValue;
             }
 
             public override float EaseOut(float currentTime, float startValue, float delta, float duration)
             {
                 float S0 = S;
-                return delta * ((float)(currentTime = currentTime / duration - 1) * currentTime * ((S0 + 1) * currentTime + S0) + 1) + startValue;
+                return delta * ((currentTime = currentTime / duration - 1) * currentTime * ((S0 + 1) * currentTime + S0) + 1) + startValue;
             }
 
             public override float EaseInOut(float currentTime, float startValue, float delta, float duration)
@@ -59,7 +59,7 @@ namespace Blocks.Utils.Tweening
                 float S0 = S;
                 // Scaling by 1.525 strengthens the overshoot for each half of the in-out curve.
                 // Each branch scales its own copy once.
-                if ((float)(currentTime /= duration / 2) < 1) return delta / 2f * (currentTime * currentTime * (((S0 *= (1.525f)) + 1) * currentTime - S0)) + startValue;
+                if ((currentTime /= duration / 2) < 1) return delta / 2f * (currentTime * currentTime * (((S0 *= (1.525f)) + 1) * currentTime - S0)) + startValue;
                 return delta / 2f * ((currentTime -= 2) * currentTime * (((S0 *= (1.525f)) + 1) * currentTime + S0) + 2) + startValue;
             }
         }
