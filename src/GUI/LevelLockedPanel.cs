@@ -68,7 +68,7 @@ namespace Blocks.GUI
 
 			// Scales the message texture so it spans 70% of the title-safe width. For example, a
 			// 1000 px safe area and a 500 px texture give a ratio of 1.4.
-			_sizeRatio = (float)Blocks.TitleSafeArea.Width / (float)_lockedLevelTexture.Width * BACKGROUND_SIZE_RATIO;
+			_sizeRatio = (float)Blocks.TitleSafeArea.Width / _lockedLevelTexture.Width * BACKGROUND_SIZE_RATIO;
 
 			_guiRectangle = new Rectangle();
 			// Both textures are later drawn into this one rectangle, so the background is

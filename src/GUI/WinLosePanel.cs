@@ -82,82 +82,82 @@ namespace Blocks.GUI
 
             _currentRatingTexture = _decentTexture;
 
-            _halfScreenWidth = (float)Blocks.ScreenRectangle.Width / 2.0f;
-            _halfScreenHeight = (float)Blocks.ScreenRectangle.Height / 2.0f;
+            _halfScreenWidth = Blocks.ScreenRectangle.Width / 2.0f;
+            _halfScreenHeight = Blocks.ScreenRectangle.Height / 2.0f;
             // The panel takes 70% of the title-safe width, and this one ratio scales every other
             // element. Fixed offsets such as 970 or 400 are layout units multiplied by it.
-            _sizeRatio = ((float)Blocks.TitleSafeArea.Width / (float)_backgroundTexture.Width) * BACKGROUND_SIZE_RATIO;
+            _sizeRatio = ((float)Blocks.TitleSafeArea.Width / _backgroundTexture.Width) * BACKGROUND_SIZE_RATIO;
 
             _guiRectangle = new Rectangle();
-            _guiRectangle.Width = (int)((float)_backgroundTexture.Width * _sizeRatio);
-            _guiRectangle.Height = (int)((float)_backgroundTexture.Height * _sizeRatio);
-            _guiRectangle.X = (int)(_halfScreenWidth - (float)_guiRectangle.Width / 2.0f);
-            _guiRectangle.Y = (int)(_halfScreenHeight - (float)_guiRectangle.Height / 2.0f);
+            _guiRectangle.Width = (int)(_backgroundTexture.Width * _sizeRatio);
+            _guiRectangle.Height = (int)(_backgroundTexture.Height * _sizeRatio);
+            _guiRectangle.X = (int)(_halfScreenWidth - _guiRectangle.Width / 2.0f);
+            _guiRectangle.Y = (int)(_halfScreenHeight - _guiRectangle.Height / 2.0f);
 
             _successRectangle = new Rectangle();
             _replayRectangle = new Rectangle();
-            _replayRectangle.Width = (int)((float)_replayTexture.Width * _sizeRatio * OPTIONS_SIZE_RATIO);
-            _replayRectangle.Height = (int)((float)_replayTexture.Height * _sizeRatio * OPTIONS_SIZE_RATIO);
+            _replayRectangle.Width = (int)(_replayTexture.Width * _sizeRatio * OPTIONS_SIZE_RATIO);
+            _replayRectangle.Height = (int)(_replayTexture.Height * _sizeRatio * OPTIONS_SIZE_RATIO);
             // The replay button sits 400 scaled units left of centre; the next button is placed at
             // the mirror offset to the right.
-            _replayRectangle.X = (int)(_halfScreenWidth - (float)_replayRectangle.Width / 2.0f - (400.0f * _sizeRatio));
+            _replayRectangle.X = (int)(_halfScreenWidth - _replayRectangle.Width / 2.0f - (400.0f * _sizeRatio));
             _replayRectangle.Y = (int)(970.0f * _sizeRatio);
 
             _replay2Rectangle = new Rectangle();
-            _replay2Rectangle.Width = (int)((float)_replayTexture.Width * _sizeRatio * OPTIONS_SIZE_RATIO);
-            _replay2Rectangle.Height = (int)((float)_replayTexture.Height * _sizeRatio * OPTIONS_SIZE_RATIO);
+            _replay2Rectangle.Width = (int)(_replayTexture.Width * _sizeRatio * OPTIONS_SIZE_RATIO);
+            _replay2Rectangle.Height = (int)(_replayTexture.Height * _sizeRatio * OPTIONS_SIZE_RATIO);
             // Centring uses the width of _replayRectangle; that is valid because both rectangles
             // are built from the same texture and ratios.
-            _replay2Rectangle.X = (int)(_halfScreenWidth - (float)_replayRectangle.Width / 2.0f - (250.0f * _sizeRatio));
+            _replay2Rectangle.X = (int)(_halfScreenWidth - _replayRectangle.Width / 2.0f - (250.0f * _sizeRatio));
             _replay2Rectangle.Y = (int)(810.0f * _sizeRatio);
 
             _menuRectangle = new Rectangle();
-            _menuRectangle.Width = (int)((float)_menuTexture.Width * _sizeRatio * OPTIONS_SIZE_RATIO);
-            _menuRectangle.Height = (int)((float)_menuTexture.Height * _sizeRatio * OPTIONS_SIZE_RATIO);
-            _menuRectangle.X = (int)(_halfScreenWidth - (float)_menuRectangle.Width / 2.0f);
+            _menuRectangle.Width = (int)(_menuTexture.Width * _sizeRatio * OPTIONS_SIZE_RATIO);
+            _menuRectangle.Height = (int)(_menuTexture.Height * _sizeRatio * OPTIONS_SIZE_RATIO);
+            _menuRectangle.X = (int)(_halfScreenWidth - _menuRectangle.Width / 2.0f);
             _menuRectangle.Y = (int)(1000.0f * _sizeRatio);
 
             _menu2Rectangle = new Rectangle();
-            _menu2Rectangle.Width = (int)((float)_menuTexture.Width * _sizeRatio * OPTIONS_SIZE_RATIO);
-            _menu2Rectangle.Height = (int)((float)_menuTexture.Height * _sizeRatio * OPTIONS_SIZE_RATIO);
-            _menu2Rectangle.X = (int)(_halfScreenWidth - (float)_menuRectangle.Width / 2.0f + (250.0f * _sizeRatio));
+            _menu2Rectangle.Width = (int)(_menuTexture.Width * _sizeRatio * OPTIONS_SIZE_RATIO);
+            _menu2Rectangle.Height = (int)(_menuTexture.Height * _sizeRatio * OPTIONS_SIZE_RATIO);
+            _menu2Rectangle.X = (int)(_halfScreenWidth - _menuRectangle.Width / 2.0f + (250.0f * _sizeRatio));
             _menu2Rectangle.Y = (int)(840.0f * _sizeRatio);
 
             _nextRectangle = new Rectangle();
-            _nextRectangle.Width = (int)((float)_nextTexture.Width * _sizeRatio * OPTIONS_SIZE_RATIO);
-            _nextRectangle.Height = (int)((float)_nextTexture.Height * _sizeRatio * OPTIONS_SIZE_RATIO);
-            _nextRectangle.X = (int)(_halfScreenWidth - (float)_nextRectangle.Width / 2.0f + (400.0f * _sizeRatio));
+            _nextRectangle.Width = (int)(_nextTexture.Width * _sizeRatio * OPTIONS_SIZE_RATIO);
+            _nextRectangle.Height = (int)(_nextTexture.Height * _sizeRatio * OPTIONS_SIZE_RATIO);
+            _nextRectangle.X = (int)(_halfScreenWidth - _nextRectangle.Width / 2.0f + (400.0f * _sizeRatio));
             _nextRectangle.Y = (int)(1000.0f * _sizeRatio);
 
             _perfectionRectangle = new Rectangle();
-            _perfectionRectangle.Width = (int)((float)_perfectionTexture.Width * _sizeRatio * RATINGS_SIZE_RATIO);
-            _perfectionRectangle.Height = (int)((float)_perfectionTexture.Height * _sizeRatio * RATINGS_SIZE_RATIO);
-            _perfectionRectangle.X = (int)(_halfScreenWidth - (float)_perfectionRectangle.Width / 2.0f);
+            _perfectionRectangle.Width = (int)(_perfectionTexture.Width * _sizeRatio * RATINGS_SIZE_RATIO);
+            _perfectionRectangle.Height = (int)(_perfectionTexture.Height * _sizeRatio * RATINGS_SIZE_RATIO);
+            _perfectionRectangle.X = (int)(_halfScreenWidth - _perfectionRectangle.Width / 2.0f);
             _perfectionRectangle.Y = (int)(810.0f * _sizeRatio);
 
             _ratingRectangle = new Rectangle();
-            _ratingRectangle.Width = (int)((float)_currentRatingTexture.Width * _sizeRatio * RATINGS_SIZE_RATIO);
-            _ratingRectangle.Height = (int)((float)_currentRatingTexture.Height * _sizeRatio * RATINGS_SIZE_RATIO);
-            _ratingRectangle.X = (int)(_halfScreenWidth - (float)_ratingRectangle.Width / 2.0f);
+            _ratingRectangle.Width = (int)(_currentRatingTexture.Width * _sizeRatio * RATINGS_SIZE_RATIO);
+            _ratingRectangle.Height = (int)(_currentRatingTexture.Height * _sizeRatio * RATINGS_SIZE_RATIO);
+            _ratingRectangle.X = (int)(_halfScreenWidth - _ratingRectangle.Width / 2.0f);
             _ratingRectangle.Y = (int)(810.0f * _sizeRatio);
 
             _newLevelRectangle = new Rectangle();
-            _newLevelRectangle.Width = (int)((float)_newLevelTexture.Width * _sizeRatio * UNLOCK_SIZE_RATIO);
-            _newLevelRectangle.Height = (int)((float)_newLevelTexture.Height * _sizeRatio * UNLOCK_SIZE_RATIO);
-            _newLevelRectangle.X = (int)(_halfScreenWidth - (float)_newLevelRectangle.Width / 2.0f);
+            _newLevelRectangle.Width = (int)(_newLevelTexture.Width * _sizeRatio * UNLOCK_SIZE_RATIO);
+            _newLevelRectangle.Height = (int)(_newLevelTexture.Height * _sizeRatio * UNLOCK_SIZE_RATIO);
+            _newLevelRectangle.X = (int)(_halfScreenWidth - _newLevelRectangle.Width / 2.0f);
             _newLevelRectangle.Y = (int)(300.0f * _sizeRatio);
 
             _newRecordRectangle = new Rectangle();
-            _newRecordRectangle.Width = (int)((float)_newRecordTexture.Width * _sizeRatio * UNLOCK_SIZE_RATIO);
-            _newRecordRectangle.Height = (int)((float)_newRecordTexture.Height * _sizeRatio * UNLOCK_SIZE_RATIO);
-            _newRecordRectangle.X = (int)(_halfScreenWidth - (float)_newRecordRectangle.Width / 2.0f);
+            _newRecordRectangle.Width = (int)(_newRecordTexture.Width * _sizeRatio * UNLOCK_SIZE_RATIO);
+            _newRecordRectangle.Height = (int)(_newRecordTexture.Height * _sizeRatio * UNLOCK_SIZE_RATIO);
+            _newRecordRectangle.X = (int)(_halfScreenWidth - _newRecordRectangle.Width / 2.0f);
             _newRecordRectangle.Y = (int)(300.0f * _sizeRatio);
 
             _timeStrokeColor = Color.TransparentBlack;
 
             // The background fades in only to 75% opacity, so the level behind it stays visible.
             _backgroundTween = new TweenColor(Color.TransparentWhite, new Color(1.0f, 1.0f, 1.0f, BACKGROUND_MAX_FADE), BACKGROUND_FADE_TIME);
-            _messageTween = new TweenColor(Color.TransparentWhite, Color.White, BACKGROUND_FADE_TIME);
+            _messageTween = new TweenColor(Color.TransparentWhite, Color.White, MESSAGE_FADE_TIME);
             // The time starts its fade after a delay equal to the background fade time, so it
             // appears once the background has finished fading in.
             _timeTween = new TweenColor(Color.TransparentWhite, Color.White, DEFAULT_FADE_TIME, BACKGROUND_FADE_TIME);
@@ -183,13 +183,13 @@ namespace Blocks.GUI
 
             // Maps the message alpha 0..255 onto a scale of 0.75..1.0, so the title grows from
             // three quarters to full size as it fades in; at alpha 128 the scale is about 0.875.
-            float lerp = (_messageTween.Value.A / 255.0f) * 0.25f + 0.75f; 
-            _successRectangle.Width = (int)((float)_successTexture.Width * lerp * _sizeRatio);
-            _successRectangle.Height = (int)((float)_successTexture.Height * lerp * _sizeRatio);
-            _successRectangle.X = (int)(_halfScreenWidth - (float)_successRectangle.Width / 2.0f);
+            float lerp = (_messageTween.Value.A / 255.0f) * 0.25f + MESSAGE_START_SCALE; 
+            _successRectangle.Width = (int)(_successTexture.Width * lerp * _sizeRatio);
+            _successRectangle.Height = (int)(_successTexture.Height * lerp * _sizeRatio);
+            _successRectangle.X = (int)(_halfScreenWidth - _successRectangle.Width / 2.0f);
             // The vertical offset is scaled by _sizeRatio so the title sits at the same relative
             // height above centre on any screen size.
-            _successRectangle.Y = (int)(_halfScreenHeight - (float)_successRectangle.Height / 2.0f) + (int)(MESSAGE_Y_OFFSET * _sizeRatio);
+            _successRectangle.Y = (int)(_halfScreenHeight - _successRectangle.Height / 2.0f) + (int)(MESSAGE_Y_OFFSET * _sizeRatio);
 
             if (_perfection)
             {
@@ -199,28 +199,28 @@ namespace Blocks.GUI
 
                 // The size is recomputed on every update because ShowWin may swap
                 // _currentRatingTexture for a texture of a different size.
-                _ratingRectangle.Width = (int)((float)_currentRatingTexture.Width * _sizeRatio * RATINGS_SIZE_RATIO);
-                _ratingRectangle.Height = (int)((float)_currentRatingTexture.Height * _sizeRatio * RATINGS_SIZE_RATIO);
+                _ratingRectangle.Width = (int)(_currentRatingTexture.Width * _sizeRatio * RATINGS_SIZE_RATIO);
+                _ratingRectangle.Height = (int)(_currentRatingTexture.Height * _sizeRatio * RATINGS_SIZE_RATIO);
                 _ratingRectangle.X = (int)(_halfScreenWidth -  _ratingRectangle.Width);
             }
             else
             {
-                _ratingRectangle.Width = (int)((float)_currentRatingTexture.Width * _sizeRatio * RATINGS_SIZE_RATIO);
-                _ratingRectangle.Height = (int)((float)_currentRatingTexture.Height * _sizeRatio * RATINGS_SIZE_RATIO);
-                _ratingRectangle.X = (int)(_halfScreenWidth - (float)_ratingRectangle.Width / 2.0f);                
+                _ratingRectangle.Width = (int)(_currentRatingTexture.Width * _sizeRatio * RATINGS_SIZE_RATIO);
+                _ratingRectangle.Height = (int)(_currentRatingTexture.Height * _sizeRatio * RATINGS_SIZE_RATIO);
+                _ratingRectangle.X = (int)(_halfScreenWidth - _ratingRectangle.Width / 2.0f);                
             }
 
             // X is reset to centred on every update before any shift, so the offsets below never
             // build up across frames.
-            _newLevelRectangle.X = (int)(_halfScreenWidth - (float)_newLevelRectangle.Width / 2.0f);
-            _newRecordRectangle.X = (int)(_halfScreenWidth - (float)_newRecordRectangle.Width / 2.0f);
+            _newLevelRectangle.X = (int)(_halfScreenWidth - _newLevelRectangle.Width / 2.0f);
+            _newRecordRectangle.X = (int)(_halfScreenWidth - _newRecordRectangle.Width / 2.0f);
             if (_newRecord && _newLevels)
             {
                 // When both banners show, they are pushed apart by half of the level banner's
                 // width plus 30 pixels each; the record banner uses the level banner's width too,
                 // so the shift is symmetric only when both textures are the same width.
-                _newLevelRectangle.X += (int)((float)_newLevelRectangle.Width / 2.0f) + 30;
-                _newRecordRectangle.X -= (int)((float)_newLevelRectangle.Width / 2.0f) + 30;
+                _newLevelRectangle.X += (int)(_newLevelRectangle.Width / 2.0f) + 30;
+                _newRecordRectangle.X -= (int)(_newLevelRectangle.Width / 2.0f) + 30;
             }
 
             // The next tween has the longest delay plus duration (0.3 + 0.3), so its end marks the
