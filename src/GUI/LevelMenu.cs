@@ -229,7 +229,7 @@ namespace Blocks.GUI
                 int oldCol = _selectedCol;
 
                 // set the new scroll
-                _selectedRow = (int)Math.Floor((float)value / (float)5);
+                _selectedRow = (int)Math.Floor((float)value / 5);
                 // Splits a flat level index into grid coordinates, five per row: level 12 gives
                 // row 2, column 2. A negative value gives a negative row, and UpdateScrolling
                 // would then index the grid out of range.
@@ -314,7 +314,7 @@ namespace Blocks.GUI
                 return;
 
             // determine the total rows (5 blocks per row) - the # of the farthest down row + 1
-            _totalRows = (int)Math.Ceiling((float)_numLevels / (float)5);
+            _totalRows = (int)Math.Ceiling((float)_numLevels / 5);
 
             // initialize all of the ui panels
             _menuBlocks = new MenuBlock[_totalRows, 5];
@@ -360,7 +360,7 @@ namespace Blocks.GUI
 
                 // set up block's entity
                 Vector3 blockStartingPos = menuCamera.StartingPosition + Vector3.Transform(
-                        new Vector3((float)col * BLOCK_HORIZONTAL_SPACING, -((float)row * BLOCK_VERTICAL_SPACING), -15f), BLOCK_ORIENTATION)
+                        new Vector3(col * BLOCK_HORIZONTAL_SPACING, -(row * BLOCK_VERTICAL_SPACING), -15f), BLOCK_ORIENTATION)
                         + new Vector3(-2.75f, 3f, 0f);
                 BlockEntity.SetTransform(blockStartingPos, BLOCK_ORIENTATION);
 
@@ -378,8 +378,8 @@ namespace Blocks.GUI
                 _block.MedalPanel.SetScale(new Vector3(MEDAL_SCALE * BLOCK_UNSELECTED_SCALE));
 
                 // calculate UV coord offset and scale for level (and medal) numbers based on the location of the block in the grid
-                Vector2 numberUVOffset = new Vector2((float)col / (float)5, (float)row / (float)20);
-                Vector2 numberUVScale = new Vector2((float)1 / (float)5, (float)1 / (float)20);
+                Vector2 numberUVOffset = new Vector2((float)col / 5, (float)row / 20);
+                Vector2 numberUVScale = new Vector2(1f / 5, 1f / 20);
 
                 // set up the block's number's UV offset/scale
                 _block.NumberPanel.SetUVOffsetAndScale(numberUVOffset, numberUVScale);
@@ -511,7 +511,7 @@ namespace Blocks.GUI
                 _menuScrollTween.StartValue = _menuScrollTween.Value;
                 // The target offset is one row's spacing for each scrolled row. At scroll 3 this
                 // is 1.5 * 3 = 4.5 units up.
-                _menuScrollTween.EndValue = LevelMenu.BLOCK_VERTICAL_SPACING * (float)_currentScroll;
+                _menuScrollTween.EndValue = LevelMenu.BLOCK_VERTICAL_SPACING * _currentScroll;
                 _menuScrollTween.Start();
 
                 // fade old row out
@@ -527,7 +527,7 @@ namespace Blocks.GUI
                 _scrolling = true;
 
                 _menuScrollTween.StartValue = _menuScrollTween.Value;
-                _menuScrollTween.EndValue = LevelMenu.BLOCK_VERTICAL_SPACING * (float)_currentScroll;
+                _menuScrollTween.EndValue = LevelMenu.BLOCK_VERTICAL_SPACING * _currentScroll;
                 _menuScrollTween.Start();
 
                 // fade new row in
@@ -594,7 +594,7 @@ namespace Blocks.GUI
             // check up key
             if (InputManager.Instance.SinglePress(Keys.Up) ||
                 (InputManager.Instance.SinglePress(Buttons.LeftThumbstickUp) &&
-                Math.Abs(Vector3.Dot(new Vector3(InputManager.Instance.GetThumbstickValue(true), 0f), Vector3.UnitY)) > LevelMenu.BUTTON_HOLD_TIME) ||
+                Math.Abs(Vector3.Dot(new Vector3(InputManager.Instance.GetThumbstickValue(true), 0f), Vector3.UnitY)) > 0.2f) ||
                 InputManager.Instance.SinglePress(Buttons.DPadUp) ||
                 (_holdTime >= LevelMenu.BUTTON_HOLD_TIME && (InputManager.Instance.KeyboardState.IsKeyDown(Keys.Up) ||
                 InputManager.Instance.GamePadState.IsButtonDown(Buttons.LeftThumbstickUp) || InputManager.Instance.GamePadState.IsButtonDown(Buttons.DPadUp))))
@@ -614,7 +614,7 @@ namespace Blocks.GUI
             // check down key
             if (InputManager.Instance.SinglePress(Keys.Down) ||
                 (InputManager.Instance.SinglePress(Buttons.LeftThumbstickDown) &&
-                Math.Abs(Vector3.Dot(new Vector3(InputManager.Instance.GetThumbstickValue(true), 0f), -Vector3.UnitY)) > LevelMenu.BUTTON_HOLD_TIME) ||
+                Math.Abs(Vector3.Dot(new Vector3(InputManager.Instance.GetThumbstickValue(true), 0f), -Vector3.UnitY)) > 0.2f) ||
                 InputManager.Instance.SinglePress(Buttons.DPadDown) ||
                 (_holdTime >= LevelMenu.BUTTON_HOLD_TIME && (InputManager.Instance.KeyboardState.IsKeyDown(Keys.Down) ||
                 InputManager.Instance.GamePadState.IsButtonDown(Buttons.LeftThumbstickDown) || InputManager.Instance.GamePadState.IsButtonDown(Buttons.DPadDown))))
@@ -638,7 +638,7 @@ namespace Blocks.GUI
             // check left key
             if (InputManager.Instance.SinglePress(Keys.Left) ||
                 (InputManager.Instance.SinglePress(Buttons.LeftThumbstickLeft) &&
-                Math.Abs(Vector3.Dot(new Vector3(InputManager.Instance.GetThumbstickValue(true), 0f), -Vector3.UnitX)) > LevelMenu.BUTTON_HOLD_TIME) ||
+                Math.Abs(Vector3.Dot(new Vector3(InputManager.Instance.GetThumbstickValue(true), 0f), -Vector3.UnitX)) > 0.2f) ||
                 InputManager.Instance.SinglePress(Buttons.DPadLeft) ||
                 (_holdTime >= LevelMenu.BUTTON_HOLD_TIME && (InputManager.Instance.KeyboardState.IsKeyDown(Keys.Left) ||
                 InputManager.Instance.GamePadState.IsButtonDown(Buttons.LeftThumbstickLeft) || InputManager.Instance.GamePadState.IsButtonDown(Buttons.DPadLeft))))
@@ -676,7 +676,7 @@ namespace Blocks.GUI
             // check right key
             if (InputManager.Instance.SinglePress(Keys.Right) ||
                 (InputManager.Instance.SinglePress(Buttons.LeftThumbstickRight) &&
-                Math.Abs(Vector3.Dot(new Vector3(InputManager.Instance.GetThumbstickValue(true), 0f), Vector3.UnitX)) > LevelMenu.BUTTON_HOLD_TIME) ||
+                Math.Abs(Vector3.Dot(new Vector3(InputManager.Instance.GetThumbstickValue(true), 0f), Vector3.UnitX)) > 0.2f) ||
                 InputManager.Instance.SinglePress(Buttons.DPadRight) ||
                 (_holdTime >= LevelMenu.BUTTON_HOLD_TIME && (InputManager.Instance.KeyboardState.IsKeyDown(Keys.Right) ||
                 InputManager.Instance.GamePadState.IsButtonDown(Buttons.LeftThumbstickRight) || InputManager.Instance.GamePadState.IsButtonDown(Buttons.DPadRight))))
